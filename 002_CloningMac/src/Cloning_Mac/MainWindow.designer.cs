@@ -1,0 +1,11 @@
+using Foundation;
+
+namespace Cloning_Mac
+{
+    partial class MainWindow
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}
