@@ -38,22 +38,19 @@ namespace Projector_Data_Cloning_Application
         /// 0 from these calls means success and -5 is the only code that is retried. Every transfer
         /// and delete method below depends on this meaning.
         /// </summary>
-        [DllImport("Cloning_Send.dll")]
-        public static extern int Cloning_Send_DownloadFile(
+        public static int Cloning_Send_DownloadFile(
            string ipAddr,
            string destPath,
-           string FileName);
+           string FileName) => Cloning_Mac.Cloning_Send.Cloning_Send_DownloadFile(ipAddr, destPath, FileName);
 
-        [DllImport("Cloning_Send.dll")]
-        public static extern int Cloning_Send_UploadFile(
+        public static int Cloning_Send_UploadFile(
            string ipAddr,
            string srcPath,
-           string FileName);
+           string FileName) => Cloning_Mac.Cloning_Send.Cloning_Send_UploadFile(ipAddr, srcPath, FileName);
 
-        [DllImport("Cloning_Send.dll")]
-        public static extern int Cloning_Send_DeleteFile(
+        public static int Cloning_Send_DeleteFile(
            string ipAddr,
-           string FileName);
+           string FileName) => Cloning_Mac.Cloning_Send.Cloning_Send_DeleteFile(ipAddr, FileName);
 
 
         /// <summary>

@@ -17,8 +17,7 @@ namespace Projector_Data_Cloning_Application {
         /// </summary>
         private int PJT_PortNo = 9720;
 
-        [DllImport("HTCPJCMD.dll", EntryPoint = "HTCPJCMD_GetCommand")]
-        private static extern bool HTCPJCMD_GetCommand( PJDraviriaAction Act, int cmdType, int SettingCode, byte[] buffer, int p );
+        private static bool HTCPJCMD_GetCommand( PJDraviriaAction Act, int cmdType, int SettingCode, byte[] buffer, int p ) => new Cloning_Mac.PJCMD().PJCMD_GetCommand( (int)Act, cmdType, SettingCode, ref buffer, p );
 
         public PJCommand( string ipAddr ) {
             destIPAddress = ipAddr;

@@ -1,0 +1,15 @@
+using System;
+using System.Windows.Forms;
+
+namespace Projector_Data_Cloning_Application {
+    /// <summary>
+    /// About box opened by Help > Version: the product name and the assembly's version.
+    /// </summary>
+    public partial class Version : Form {
+        public Version() {
+            InitializeComponent();
+            labelProductName.Text = Application.ProductName;
+            labelVersion.Text = "Version " + Application.ProductVersion;
+        }
+    }
+}
