@@ -115,7 +115,7 @@ namespace ProjectorStandin
     }
 
     /// <summary>Answers each DeviceSearch on 224.0.5.128:2363 with one DeviceAnswer per projector.</summary>
-    static class Discovery
+    public static class Discovery
     {
         public static void Start(List<Projector> projectors)
         {
@@ -133,7 +133,7 @@ namespace ProjectorStandin
                     if (req.Length < 18 || req[0] != 0x01 || req[1] != 0x00 || Encoding.ASCII.GetString(req, 2, 12) != "DeviceSearch")
                         continue;
                     var asker = new IPEndPoint(new IPAddress(req.Skip(14).Take(4).ToArray()), 4001);
-                    foreach (var p in projectors)
+                    foreach (var p in projectors.ToArray())
                     {
                         using (var answer = new UdpClient(new IPEndPoint(IPAddress.Parse(p.Address), 0)))
                         {

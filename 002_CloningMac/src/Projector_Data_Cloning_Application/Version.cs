@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace Projector_Data_Cloning_Application {
@@ -8,8 +9,8 @@ namespace Projector_Data_Cloning_Application {
     public partial class Version : Form {
         public Version() {
             InitializeComponent();
-            labelProductName.Text = Application.ProductName;
-            labelVersion.Text = "Version " + Application.ProductVersion;
+            labelProductName.Text = typeof(Version).Assembly.GetCustomAttribute<AssemblyProductAttribute>().Product;
+            labelVersion.Text = "Version " + typeof(Version).Assembly.GetName().Version;
         }
     }
 }

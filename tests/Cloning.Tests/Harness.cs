@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using ProjectorStandin;
+
+namespace Cloning.Tests
+{
+    /// <summary>One UI thread for every test: forms are made and driven on it, as in the program.</summary>
+    public static class Ui
+    {
+        static readonly Control marshal;
+
+        static Ui()
+        {
+            var ready = new ManualResetEvent(false);
+            Control c = null;
+            var t = new Thread(() =>
+            {
+                c = new Control();
+                c.CreateControl();
+                ready.Set();
+                Application.Run();
+            }) { IsBackground = true };
+            t.SetApartmentState(ApartmentState.STA);
+            t.Start();
+            ready.WaitOne();
+            marshal = c;
+        }
+
+        public static T Run<T>(Func<T> f) => (T)marshal.Invoke(f);
+        public static void Run(Action a) => marshal.Invoke(a);
+        /// <summary>Starts a handler that may open a modal dialog; the test goes on at once.</summary>
+        public static void Post(Action a) => marshal.BeginInvoke(a);
+
+        public static object Field(object o, string name) =>
+            o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+
+        public static T Field<T>(object o, string name) => (T)Field(o, name);
+
+        /// <summary>Calls a form's event handler on the UI thread, as a click does.</summary>
+        public static void Click(object form, string handler) =>
+            Post(() => form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(form, new object[] { form, EventArgs.Empty }));
+
+        public static bool WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (DateTime.Now < end)
+            {
+                if (Run(condition)) return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public static T OpenForm<T>(int seconds = 30) where T : Form
+        {
+            T form = null;
+            WaitFor(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible)) != null, seconds);
+            return form;
+        }
+
+        /// <summary>Waits for a message box, answers it with the button giving <paramref name="answer"/>, returns its text.</summary>
+        public static string Answer(DialogResult answer = DialogResult.OK, int seconds = 30)
+        {
+            Form box = null;
+            if (!WaitFor(() => (box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible)) != null, seconds))
+                return null;
+            string text = Run(() => Field<string>(box, "msgbox_text"));
+            Post(() => box.DialogResult = answer);
+            WaitFor(() => !box.Visible);
+            return text;
+        }
+    }
+
+    /// <summary>
+    /// The stand-in projectors every test talks to, on addresses of the network namespace the test
+    /// run is in (stubs/netns.sh): two MP-WU5503 and one LP-EU5002.
+    /// </summary>
+    public static class Projectors
+    {
+        public static readonly List<Projector> All = new List<Projector>();
+        public static readonly Projector P1, P2, P3;
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "projectors");
+
+        static Projectors()
+        {
+            P1 = Add("127.0.0.2", "Projector-1", "MP-WU5503", 0xA091, 0x2032, 0x1D02);
+            P2 = Add("127.0.0.3", "Projector-2", "MP-WU5503", 0xA091, 0x2032, 0x1D02);
+            P3 = Add("127.0.0.4", "Projector-3", "LP-EU5002", 0x6111, 0x2032, 0x0500);
+            Discovery.Start(All);
+        }
+
+        public static Projector Add(string address, string name, string model, ushort c1005, ushort c1006, ushort c1007)
+        {
+            Ip("addr add " + address + "/32 dev lo");
+            var p = new Projector(address, name, model, c1005, c1006, c1007, Path.Combine(Root, address));
+            p.Start();
+            lock (All) All.Add(p);
+            return p;
+        }
+
+        /// <summary>Takes a projector off the network: its ports close and its address goes.</summary>
+        public static void Remove(Projector p)
+        {
+            lock (All) All.Remove(p);
+            p.Stop();
+            Ip("addr del " + p.Address + "/32 dev lo");
+        }
+
+        static void Ip(string args)
+        {
+            using (var ip = Process.Start(new ProcessStartInfo("ip", args) { UseShellExecute = false, RedirectStandardError = true }))
+                ip.WaitForExit();
+        }
+
+        public static void Reset()
+        {
+            foreach (var p in All)
+                p.Password = DataFiles.CreatePasswordFile(new byte[0], 0, new byte[0]);
+        }
+    }
+}
