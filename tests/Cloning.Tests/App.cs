@@ -36,6 +36,14 @@ namespace Cloning.Tests
 
         public void Dispose()
         {
+            // Discovery answers still on their way would reach the closed window from the thread
+            // pool and end the test process; the search stops first, as it would before an exit.
+            Ui.Run(() =>
+            {
+                Ui.Field<Timer>(Form, "discoverySendPacketTimer").Stop();
+                Ui.Field<System.Net.Sockets.UdpClient>(Form, "udpClient")?.Close();
+            });
+            System.Threading.Thread.Sleep(500);
             for (int i = 0; i < 60 && !Ui.Run(() => Form.IsDisposed); i++)
             {
                 Ui.Click(Form, "Close_ToolStripMenuItem_Click");

@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ProjectorStandin;
+using Xunit;
 
 namespace Cloning.Tests
 {
@@ -37,8 +38,12 @@ namespace Cloning.Tests
         /// <summary>Starts a handler that may open a modal dialog; the test goes on at once.</summary>
         public static void Post(Action a) => marshal.BeginInvoke(a);
 
-        public static object Field(object o, string name) =>
-            o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+        static FieldInfo FieldInfo(Type t, string name) =>
+            t.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance) ?? FieldInfo(t.BaseType, name);
+
+        public static object Field(object o, string name) => FieldInfo(o.GetType(), name).GetValue(o);
+
+        public static void SetField(object o, string name, object value) => FieldInfo(o.GetType(), name).SetValue(o, value);
 
         public static T Field<T>(object o, string name) => (T)Field(o, name);
 
@@ -63,6 +68,30 @@ namespace Cloning.Tests
             T form = null;
             WaitFor(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible)) != null, seconds);
             return form;
+        }
+
+        /// <summary>Waits for a file or folder dialog and chooses <paramref name="path"/> in it, as a user does; null cancels.</summary>
+        public static void Choose(string path, int seconds = 30)
+        {
+            Form form = null;
+            Assert.True(WaitFor(() => (form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm" && f.Visible)) != null, seconds));
+            object dialog = Field(form, "owner");
+            Post(() =>
+            {
+                if (path == null)
+                    form.DialogResult = DialogResult.Cancel;
+                else if (dialog is FolderBrowserDialog)
+                {
+                    SetField(dialog, "selectedPath", path);
+                    form.DialogResult = DialogResult.OK;
+                }
+                else
+                {
+                    Field<ComboBox>(dialog, "fileNameComboBox").Text = path;
+                    typeof(FileDialog).GetMethod("OnClickOpenSaveButton", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                }
+            });
+            WaitFor(() => !form.Visible);
         }
 
         /// <summary>Waits for a message box, answers it with the button giving <paramref name="answer"/>, returns its text.</summary>
