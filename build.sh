@@ -18,4 +18,4 @@ runner=$(dotnet msbuild tests/Cloning.Tests/Cloning.Tests.csproj -getProperty:Pk
 scratch=$(mktemp -d)
 mkdir -p "$scratch/home" "$scratch/tmp"
 HOME="$scratch/home" TMPDIR="$scratch/tmp" MONO_IOMAP=all \
-    stubs/netns.sh mono "$runner" tests/Cloning.Tests/bin/Cloning.Tests.dll -noshadow -noappdomain -parallel none
+    stubs/netns.sh mono --debug "$runner" tests/Cloning.Tests/bin/Cloning.Tests.dll -noshadow -noappdomain -parallel none

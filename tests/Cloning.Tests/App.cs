@@ -34,6 +34,13 @@ namespace Cloning.Tests
             Ui.WaitFor(() => ips.All(ip => List.Items.Cast<ListViewItem>().Any(i =>
                 i.SubItems[(int)Column.IPAddress].Text == ip && i.SubItems[(int)Column.Lock_Status].Text != "")), 60);
 
+        /// <summary>Fills in a dialog's text boxes and clicks one of its buttons.</summary>
+        public static void Fill(Form dialog, string button, params (string Box, string Text)[] boxes)
+        {
+            Ui.Run(() => { foreach (var b in boxes) Ui.Field<TextBox>(dialog, b.Box).Text = b.Text; });
+            Ui.Post(() => Ui.Field<Button>(dialog, button).PerformClick());
+        }
+
         public void Dispose()
         {
             // Discovery answers still on their way would reach the closed window from the thread

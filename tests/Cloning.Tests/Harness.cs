@@ -4,6 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
+using System.Xml.Linq;
+using ICSharpCode.SharpZipLib.Zip;
 using System.Threading;
 using System.Windows.Forms;
 using ProjectorStandin;
@@ -11,6 +14,17 @@ using Xunit;
 
 namespace Cloning.Tests
 {
+    /// <summary>
+    /// The tests that drive the program run one at a time. At their end the dialogs that the program
+    /// leaves undisposed are disposed while WinForms still runs: under Mono their finalizers fail at
+    /// the end of the process.
+    /// </summary>
+    [CollectionDefinition("ui")]
+    public class UiCollection : ICollectionFixture<UiCollection>, IDisposable
+    {
+        public void Dispose() => Ui.Run(() => { foreach (var f in Ui.Opened) f.Dispose(); });
+    }
+
     /// <summary>One UI thread for every test: forms are made and driven on it, as in the program.</summary>
     public static class Ui
     {
@@ -63,10 +77,13 @@ namespace Cloning.Tests
             return false;
         }
 
+        public static readonly List<Form> Opened = new List<Form>();
+
         public static T OpenForm<T>(int seconds = 30) where T : Form
         {
             T form = null;
             WaitFor(() => (form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible)) != null, seconds);
+            if (form != null) Opened.Add(form);
             return form;
         }
 
@@ -148,10 +165,34 @@ namespace Cloning.Tests
                 ip.WaitForExit();
         }
 
+        /// <summary>Gives a projector a password file and, if a host is named, an unlock held by that host.</summary>
+        public static void SetPassword(Projector p, string password, int errors = 0, string hint = "digits", string unlockedBy = null)
+        {
+            p.Password = DataFiles.CreatePasswordFile(Encoding.UTF8.GetBytes(password), errors, Encoding.UTF8.GetBytes(hint));
+            string auth = Path.Combine(p.Folder, "authenticated.txt");
+            if (unlockedBy == null) File.Delete(auth);
+            else File.WriteAllText(auth, "host=" + unlockedBy);
+        }
+
+        /// <summary>What a projector's password file holds: the password, the error count and the hint.</summary>
+        public static (string Password, string Errors, string Hint) ReadPassword(Projector p)
+        {
+            var zip = new ZipFile(new MemoryStream(p.Password)) { Password = "cloning_temp_file" };
+            var root = XDocument.Load(zip.GetInputStream(zip.GetEntry("cloning_temporary.xml"))).Root.Element("ClPswdObject_");
+            Func<string, string> bytes = tag => Encoding.UTF8.GetString(root.Element(tag).Elements("item").Select(i => byte.Parse(i.Value)).ToArray());
+            return (bytes("Pass"), root.Element("ErrorCnt").Value, bytes("Hint"));
+        }
+
+        public static string UnlockedBy(Projector p)
+        {
+            string auth = Path.Combine(p.Folder, "authenticated.txt");
+            return File.Exists(auth) ? File.ReadAllText(auth) : null;
+        }
+
         public static void Reset()
         {
             foreach (var p in All)
-                p.Password = DataFiles.CreatePasswordFile(new byte[0], 0, new byte[0]);
+                SetPassword(p, "");
         }
     }
 }
