@@ -37,6 +37,7 @@ namespace Cloning.Tests
         /// <summary>Fills in a dialog's text boxes and clicks one of its buttons.</summary>
         public static void Fill(Form dialog, string button, params (string Box, string Text)[] boxes)
         {
+            Ui.WaitFor(() => dialog.Enabled);   // a dialog is disabled while it writes to the projector
             Ui.Run(() => { foreach (var b in boxes) Ui.Field<TextBox>(dialog, b.Box).Text = b.Text; });
             Ui.Post(() => Ui.Field<Button>(dialog, button).PerformClick());
         }
