@@ -7,6 +7,7 @@ program=${1:-windows}
 [ $# -gt 0 ] && shift
 case "$program" in
     windows) exe=002_CloningMac/src/Projector_Data_Cloning_Application/bin/Projector_Data_Cloning_Application.exe ;;
+    mac) exe=002_CloningMac/src/Cloning_Mac/bin/Cloning_Mac.exe ;;
     *) echo "unknown program: $program" >&2; exit 2 ;;
 esac
 exec stubs/netns.sh sh -c '

@@ -192,7 +192,10 @@ namespace ProjectorStandin
             return file.Concat(c).ToArray();
         }
 
-        /// <summary>The password file: a zip (password cloning_temp_file) holding cloning_temporary.xml.</summary>
+        /// <summary>
+        /// The password file: a zip holding cloning_temporary.xml. The programs encrypt the ones they
+        /// upload; the stand-in makes its own unencrypted, which both programs read whatever key they hold.
+        /// </summary>
         public static byte[] CreatePasswordFile(byte[] password, int errorCount, byte[] hint)
         {
             Func<string, byte[], string> list = (tag, bytes) => "<" + tag + ">\r\n<count>" + bytes.Length + "</count>\r\n<item_version>0</item_version>\r\n"
@@ -205,7 +208,6 @@ namespace ProjectorStandin
             var ms = new MemoryStream();
             using (var zip = new ZipOutputStream(ms))
             {
-                zip.Password = "cloning_temp_file";
                 zip.PutNextEntry(new ZipEntry("cloning_temporary.xml"));
                 byte[] b = Encoding.UTF8.GetBytes(xml);
                 zip.Write(b, 0, b.Length);

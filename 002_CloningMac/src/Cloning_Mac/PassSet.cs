@@ -4,7 +4,7 @@ using System.Timers;
 using AppKit;
 using Foundation;
 using System.Threading.Tasks;
-using ModelIdentification;
+using Model_Identification;
 
 namespace Cloning_Mac
 {

@@ -6,7 +6,7 @@ using System.Xml.Linq;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using Foundation;
-using ModelIdentification;
+using Model_Identification;
 
 namespace Cloning_Mac
 {

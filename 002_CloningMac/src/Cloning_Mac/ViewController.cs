@@ -703,6 +703,10 @@ namespace Cloning_Mac
                 timer.Start();
             }
         }
+        public void ReloadTable()
+        {
+            InvokeOnMainThread(() => ProductTable.ReloadData());
+        }
         private void SetItemCheck(int index, bool state)
         {
             dataSource.Products[index].Select = state;
