@@ -179,13 +179,19 @@ namespace AppKit
 
         internal int RowCount => DataSource == null ? 0 : (int)DataSource.GetRowCount(this);
 
-        internal string[] Row(int row) => Columns.Select(c =>
+        /// <summary>A row's cells as text; a row drawn in light grey (offline) gets a last cell "(grey)".</summary>
+        internal string[] Row(int row)
         {
-            NSView v = ViewAt(c, row);
-            var box = v?.Subviews.OfType<NSButton>().FirstOrDefault();
-            if (box != null) return box.State == NSCellStateValue.On ? "[x]" : "[ ]";
-            return (v as NSTableCellView)?.TextField?.StringValue ?? "";
-        }).ToArray();
+            var views = Columns.Select(c => ViewAt(c, row)).ToList();
+            var cells = views.Select(v =>
+            {
+                var box = v?.Subviews.OfType<NSButton>().FirstOrDefault();
+                if (box != null) return box.State == NSCellStateValue.On ? "[x]" : "[ ]";
+                return (v as NSTableCellView)?.TextField?.StringValue ?? "";
+            });
+            bool grey = views.Any(v => (v as NSTableCellView)?.TextField?.TextColor == NSColor.LightGray);
+            return cells.Concat(new[] { grey ? "(grey)" : "" }).ToArray();
+        }
 
         public void ReloadData() => Host.PrintTable(this);
 

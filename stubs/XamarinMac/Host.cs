@@ -248,6 +248,8 @@ namespace AppKit
         public static void CloseWindow(NSWindow window)
         {
             if (window != windows[0]) { Dismiss(window.Content); return; }
+            window.Content.ViewWillDisappear();
+            window.Content.ViewDidDisappear();
             var app = NSApplication.SharedApplication;
             if (app.Delegate?.ApplicationShouldTerminateAfterLastWindowClosed(app) == true) app.Terminate(window);
         }
@@ -256,9 +258,9 @@ namespace AppKit
         {
             shownTable = table;
             var rows = Enumerable.Range(0, table.RowCount).Select(table.Row).ToList();
-            var header = table.Columns.Select(c => c.Title).ToArray();
+            var header = table.Columns.Select(c => c.Title).Concat(new[] { "" }).ToArray();
             var widths = header.Select((h, i) => Math.Max(h.Length, rows.Select(r => r[i].Length).DefaultIfEmpty(0).Max())).ToArray();
-            Func<string[], string> line = cells => string.Join(" | ", cells.Select((c, i) => c.PadRight(widths[i]))).TrimEnd();
+            Func<string[], string> line = cells => string.Join(" | ", cells.Take(cells.Last() == "" ? cells.Length - 1 : cells.Length).Select((c, i) => c.PadRight(widths[i]))).TrimEnd();
             var text = new List<string> { "=== Table " + table.Name, "      " + line(header) };
             text.AddRange(rows.Select((r, i) => (i + 1).ToString().PadLeft(4) + "  " + line(r)));
             Print(string.Join(Environment.NewLine, text));

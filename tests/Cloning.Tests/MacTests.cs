@@ -46,6 +46,53 @@ namespace Cloning.Tests
             return false;
         }
 
+        int mark;
+
+        /// <summary>Waits for a line, printed after the last one awaited, that contains <paramref name="text"/>.</summary>
+        public string Await(string text, int seconds = 30)
+        {
+            string found = null;
+            WaitFor(() =>
+            {
+                lock (output)
+                {
+                    int i = output.FindIndex(mark, l => l.Contains(text));
+                    if (i >= 0) { found = output[i]; mark = i + 1; }
+                    return found != null;
+                }
+            }, seconds);
+            return found;
+        }
+
+        /// <summary>Waits for an alert, answers it with the button of that number, and returns its text.</summary>
+        public string Answer(int button = 1, int seconds = 30)
+        {
+            if (Await("=== Alert", seconds) == null) return null;
+            int start = mark;
+            Await("(number, empty: 1)");
+            string text;
+            lock (output) text = string.Join(" ", output.Skip(start).Take(mark - start - 1).Select(l => l.Trim()));
+            Send(button.ToString());
+            return text;
+        }
+
+        /// <summary>Clicks a control, sending what the open panel it opens asks for.</summary>
+        public void Choose(string click, string path)
+        {
+            Send("click " + click);
+            Await("=== Open panel");
+            Send(path);
+        }
+
+        /// <summary>Waits until the main screen's buttons are enabled, as after start-up or a job.</summary>
+        public bool Ready() => WaitFor(() =>
+        {
+            Send("screen");
+            return Await("  ReadButton [button", 5) == "  ReadButton [button]";
+        }, 60);
+
+        public string[] Row(string ip) => Table().FirstOrDefault(r => r[3] == ip);
+
         public override string ToString() { lock (output) return string.Join("\n", output); }
 
         public void Dispose()

@@ -235,10 +235,9 @@ namespace Cloning_Mac
 
             NSSortDescriptor[] tableDescriptors = tableView.SortDescriptors;
             
-            // Sorts by the previous descriptor when there is one, and by the current descriptor
-            // only when there are no old descriptors.
+            // Sorts by the current descriptor, the one the header click just set.
             if (oldDescriptors.Length != 0)
-                Sort(oldDescriptors[0].Key, oldDescriptors[0].Ascending);
+                Sort(tableDescriptors[0].Key, tableDescriptors[0].Ascending);
             else
             {
                 Sort(tableDescriptors[0].Key, tableDescriptors[0].Ascending);
