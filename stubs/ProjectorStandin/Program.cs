@@ -73,6 +73,12 @@ namespace ProjectorStandin
             Listen(new IPEndPoint(address, 21), s => new FtpSession(this, s).Run());
         }
 
+        /// <summary>Switched off and on again: transfer and FTP mode are off.</summary>
+        public void PowerCycle()
+        {
+            lock (sync) values.Clear();
+        }
+
         /// <summary>Closes the ports: the projector stops answering.</summary>
         public void Stop()
         {

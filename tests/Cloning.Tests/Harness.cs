@@ -189,10 +189,14 @@ namespace Cloning.Tests
             return File.Exists(auth) ? File.ReadAllText(auth) : null;
         }
 
+        /// <summary>Every projector back to no password, switched off and on (a program ended mid-query leaves transfer mode on).</summary>
         public static void Reset()
         {
             foreach (var p in All)
+            {
                 SetPassword(p, "");
+                p.PowerCycle();
+            }
         }
     }
 }

@@ -16,6 +16,7 @@ namespace Cloning.Tests
 
         public MacApp(params string[] args)
         {
+            Projectors.Reset();
             string exe = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MacApp).Assembly.Location), "..", "..", "..",
                 "002_CloningMac", "src", "Cloning_Mac", "bin", "Cloning_Mac.exe"));
             process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args))
