@@ -175,9 +175,12 @@ namespace Cloning.Tests
         }
 
         /// <summary>What a projector's password file holds: the password, the error count and the hint.</summary>
-        public static (string Password, string Errors, string Hint) ReadPassword(Projector p)
+        /// <summary>The keys the programs encrypt their password files with: the string in each one's Password.cs.</summary>
+        public const string WindowsKey = "cloning_temp_file", MacKey = "YOUR_ARCHIVE_PASSWORD";
+
+        public static (string Password, string Errors, string Hint) ReadPassword(Projector p, string key = WindowsKey)
         {
-            var zip = new ZipFile(new MemoryStream(p.Password)) { Password = "cloning_temp_file" };
+            var zip = new ZipFile(new MemoryStream(p.Password)) { Password = key };
             var root = XDocument.Load(zip.GetInputStream(zip.GetEntry("cloning_temporary.xml"))).Root.Element("ClPswdObject_");
             Func<string, string> bytes = tag => Encoding.UTF8.GetString(root.Element(tag).Elements("item").Select(i => byte.Parse(i.Value)).ToArray());
             return (bytes("Pass"), root.Element("ErrorCnt").Value, bytes("Hint"));
@@ -194,7 +197,7 @@ namespace Cloning.Tests
         {
             foreach (var p in All)
             {
-                SetPassword(p, "");
+                SetPassword(p, "", hint: "");
                 p.PowerCycle();
             }
         }

@@ -12,6 +12,8 @@ namespace Cloning.Tests
     {
         static readonly string[] Three = { Projectors.P1.Address, Projectors.P2.Address, Projectors.P3.Address };
 
+        public MacJobTests() { Projectors.Reset(); }
+
         static bool Listed(MacApp mac, params string[] ips) =>
             mac.WaitFor(() => ips.All(ip => mac.Row(ip)?[5].Length > 0), 60) && mac.Ready();
 

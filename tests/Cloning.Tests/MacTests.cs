@@ -16,7 +16,7 @@ namespace Cloning.Tests
 
         public MacApp(params string[] args)
         {
-            Projectors.Reset();
+            foreach (var p in Projectors.All) p.PowerCycle();
             string exe = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(MacApp).Assembly.Location), "..", "..", "..",
                 "002_CloningMac", "src", "Cloning_Mac", "bin", "Cloning_Mac.exe"));
             process = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args))
@@ -106,6 +106,8 @@ namespace Cloning.Tests
     [Collection("ui")]
     public class MacTests
     {
+        public MacTests() { Projectors.Reset(); }
+
         [Fact]
         public void Mac_program_shows_its_main_screen_lists_the_projectors_and_Select_all_checks_them()
         {
