@@ -6,7 +6,6 @@
 // work and for the commands read from standard input (Host.Help lists them). What the program puts
 // on screen is printed: alerts, text set into named labels and fields, and the table when reloaded.
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -287,8 +286,6 @@ namespace AppKit
         }
     }
 
-    public class NSNotificationArgs : EventArgs { }
-
     public class NSWindowDelegate : NSObject
     {
         public virtual bool WindowShouldClose(NSObject sender) => true;
@@ -370,7 +367,6 @@ namespace AppKit
         }
 
         internal static void RunOnMain(Action action) => Host.RunOnMain(action);
-        internal static void Post(Action action) => Host.Post(action);
     }
 
     public class NSTabViewItem : NSObject { }

@@ -49,7 +49,6 @@ namespace Foundation
         public NSObject(IntPtr handle) { }
         public NSObject Self => this;
         public void InvokeOnMainThread(Action action) => AppKit.NSApplication.RunOnMain(action);
-        public void BeginInvokeOnMainThread(Action action) => AppKit.NSApplication.Post(action);
         public void Dispose() { }
     }
 

@@ -17,13 +17,6 @@ namespace Cloning.Tests
         static bool Listed(MacApp mac, params string[] ips) =>
             mac.WaitFor(() => ips.All(ip => mac.Row(ip)?[5].Length > 0), 60) && mac.Ready();
 
-        static string NewFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         [Fact]
         public void Mac_Discovery_Reset_from_the_menu_and_the_options_sheet_finds_projectors_again()
         {
@@ -113,7 +106,7 @@ namespace Cloning.Tests
         [Fact]
         public void Mac_Read_Data_Folder_and_Write_Data_File_are_chosen_kept_and_checked()
         {
-            string folder = NewFolder();
+            string folder = Ui.NewFolder();
             string data = Path.Combine(folder, "data.zip"), other = Path.Combine(folder, "other.zip");
             File.WriteAllBytes(data, Projectors.P3.Data);
             File.WriteAllText(other, "not a data file");
@@ -140,7 +133,7 @@ namespace Cloning.Tests
         [Fact]
         public void Mac_Read_saves_the_data_file_of_the_one_checked_projector()
         {
-            string folder = NewFolder();
+            string folder = Ui.NewFolder();
             using (var mac = new MacApp())
             {
                 Assert.True(Listed(mac, Three));
@@ -166,7 +159,7 @@ namespace Cloning.Tests
         [Fact]
         public void Mac_Write_sends_the_data_file_to_the_checked_projectors_of_its_model_only()
         {
-            string file = Path.Combine(NewFolder(), "cloned.zip");
+            string file = Path.Combine(Ui.NewFolder(), "cloned.zip");
             byte[] cloned = DataFiles.CreateDataFile(0xA091, 0x2032, 0x1D02, "MP-WU5503", "cloned on the Mac");
             File.WriteAllBytes(file, cloned);
             using (var mac = new MacApp())

@@ -13,19 +13,12 @@ namespace Cloning.Tests
     [Collection("ui")]
     public class ReadWriteTests
     {
-        static string NewFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         static string Text(App app, string control) => Ui.Run(() => Ui.Field<Control>(app.Form, control).Text);
 
         [Fact]
         public void Read_Data_Folder_is_chosen_from_the_button_or_the_menu_and_kept_for_the_next_start()
         {
-            string first = NewFolder(), second = NewFolder();
+            string first = Ui.NewFolder(), second = Ui.NewFolder();
             using (var app = new App())
             {
                 Ui.Click(app.Form, "Read_Send_Click");
@@ -42,7 +35,7 @@ namespace Cloning.Tests
         [Fact]
         public void Write_Data_File_shows_the_model_of_a_data_file_and_refuses_another_file()
         {
-            string folder = NewFolder();
+            string folder = Ui.NewFolder();
             string data = Path.Combine(folder, "data.zip"), other = Path.Combine(folder, "other.zip");
             File.WriteAllBytes(data, Projectors.P3.Data);
             File.WriteAllText(other, "not a data file");
@@ -64,7 +57,7 @@ namespace Cloning.Tests
         [Fact]
         public void Read_saves_the_checked_projector_data_file_in_the_Read_Data_Folder()
         {
-            string folder = NewFolder();
+            string folder = Ui.NewFolder();
             using (var app = new App())
             {
                 Assert.True(app.WaitListed(Projectors.P1.Address));
@@ -100,7 +93,7 @@ namespace Cloning.Tests
         [Fact]
         public void Write_sends_the_data_file_to_every_checked_projector_of_its_model()
         {
-            string file = Path.Combine(NewFolder(), "cloned.zip");
+            string file = Path.Combine(Ui.NewFolder(), "cloned.zip");
             byte[] cloned = DataFiles.CreateDataFile(0xA091, 0x2032, 0x1D02, "MP-WU5503", "cloned settings");
             File.WriteAllBytes(file, cloned);
             using (var app = new App())
@@ -123,7 +116,7 @@ namespace Cloning.Tests
         [Fact]
         public void Write_refuses_no_data_file_and_a_projector_of_another_model()
         {
-            string file = Path.Combine(NewFolder(), "data.zip");
+            string file = Path.Combine(Ui.NewFolder(), "data.zip");
             File.WriteAllBytes(file, Projectors.P1.Data);
             using (var app = new App())
             {
