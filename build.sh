@@ -17,5 +17,10 @@ runner=$(dotnet msbuild tests/Cloning.Tests/Cloning.Tests.csproj -getProperty:Pk
 # so that the program's registry, settings and files stay apart from the user's.
 scratch=$(mktemp -d)
 mkdir -p "$scratch/home" "$scratch/tmp"
+status=0
 HOME="$scratch/home" TMPDIR="$scratch/tmp" MONO_IOMAP=all \
-    stubs/netns.sh mono --debug "$runner" tests/Cloning.Tests/bin/Cloning.Tests.dll -noshadow -noappdomain -parallel none
+    stubs/netns.sh mono --debug "$runner" tests/Cloning.Tests/bin/Cloning.Tests.dll -noshadow -noappdomain -parallel none \
+    -xml "$scratch/results.xml" || status=$?
+# The plain summary line: N passed, N failed.
+[ -f "$scratch/results.xml" ] && sed -n 's/.*<assembly .* total="\([0-9]*\)" passed="\([0-9]*\)" failed="\([0-9]*\)".*/\2 passed, \3 failed/p' "$scratch/results.xml"
+exit $status
