@@ -104,6 +104,34 @@ namespace Cloning.Tests
         }
 
         [Fact]
+        public void Mac_manual_discovery_Cancel_stops_the_scan()
+        {
+            var last = Projectors.Add("127.0.0.16", "Projector-16", "MP-WU5503", 0xA091, 0x2032, 0x1D02);
+            lock (Projectors.All) Projectors.All.Remove(last);
+            try
+            {
+                using (var mac = new MacApp())
+                {
+                    Assert.True(Listed(mac, Three));
+                    mac.Send("click Manual discovery...");
+                    mac.Await("=== Sheet: ManualDiscovery");
+                    foreach (var box in new[] { "S_IPBox1 127", "S_IPBox2 0", "S_IPBox3 0", "S_IPBox4 1", "E_IP 16" })
+                        mac.Send("type " + box);
+                    mac.Send("click StartButton");
+                    mac.Send("click CancelButton");
+                    Assert.NotNull(mac.Await("Status_Label: Canceled"));
+                    System.Threading.Thread.Sleep(3000);
+                    mac.Send("click CloseButton");
+                    Assert.NotNull(mac.Await("=== Closed: ManualDiscovery"));
+                    mac.Send("table");
+                    System.Threading.Thread.Sleep(1000);
+                    Assert.Null(mac.Row("127.0.0.16"));
+                }
+            }
+            finally { Projectors.Remove(last); }
+        }
+
+        [Fact]
         public void Mac_Read_Data_Folder_and_Write_Data_File_are_chosen_kept_and_checked()
         {
             string folder = Ui.NewFolder();
