@@ -150,12 +150,13 @@ namespace Cloning.Tests
             Discovery.Start(All);
         }
 
-        public static Projector Add(string address, string name, string model, ushort c1005, ushort c1006, ushort c1007)
+        /// <summary>Switches a projector on; one that is not discoverable does not answer discovery, only a scan.</summary>
+        public static Projector Add(string address, string name, string model, ushort c1005, ushort c1006, ushort c1007, bool discoverable = true)
         {
             Ip("addr add " + address + "/32 dev lo");
             var p = new Projector(address, name, model, c1005, c1006, c1007, Path.Combine(Root, address));
             p.Start();
-            lock (All) All.Add(p);
+            if (discoverable) lock (All) All.Add(p);
             return p;
         }
 

@@ -26,9 +26,8 @@ namespace Cloning.Tests
         public void Manual_discovery_adds_the_projectors_found_in_the_range_and_learns_new_models()
         {
             // Neither answers discovery; one is of a model 001's lists do not know.
-            var known = Projectors.Add("127.0.0.7", "Projector-7", "MP-WU5503", 0xA091, 0x2032, 0x1D02);
-            var learned = Projectors.Add("127.0.0.8", "Projector-8", "MP-NEW01", 0xA091, 0x2099, 0x1D02);
-            lock (Projectors.All) { Projectors.All.Remove(known); Projectors.All.Remove(learned); }
+            var known = Projectors.Add("127.0.0.7", "Projector-7", "MP-WU5503", 0xA091, 0x2032, 0x1D02, discoverable: false);
+            var learned = Projectors.Add("127.0.0.8", "Projector-8", "MP-NEW01", 0xA091, 0x2099, 0x1D02, discoverable: false);
             try
             {
                 using (var app = new App())
@@ -54,8 +53,7 @@ namespace Cloning.Tests
         [Fact]
         public void Manual_discovery_keeps_its_input_rules_and_Cancel_stops_a_scan_it_will_not_close_during()
         {
-            var last = Projectors.Add("127.0.0.9", "Projector-9", "MP-WU5503", 0xA091, 0x2032, 0x1D02);
-            lock (Projectors.All) Projectors.All.Remove(last);
+            var last = Projectors.Add("127.0.0.9", "Projector-9", "MP-WU5503", 0xA091, 0x2032, 0x1D02, discoverable: false);
             try
             {
                 using (var app = new App())

@@ -83,8 +83,7 @@ namespace Cloning.Tests
         [Fact]
         public void Mac_manual_discovery_adds_a_projector_found_in_the_range_and_Close_closes_it()
         {
-            var hidden = Projectors.Add("127.0.0.15", "Projector-15", "MP-WU5503", 0xA091, 0x2032, 0x1D02);
-            lock (Projectors.All) Projectors.All.Remove(hidden);
+            var hidden = Projectors.Add("127.0.0.15", "Projector-15", "MP-WU5503", 0xA091, 0x2032, 0x1D02, discoverable: false);
             try
             {
                 using (var mac = new MacApp())
@@ -106,8 +105,7 @@ namespace Cloning.Tests
         [Fact]
         public void Mac_manual_discovery_Cancel_stops_the_scan()
         {
-            var last = Projectors.Add("127.0.0.16", "Projector-16", "MP-WU5503", 0xA091, 0x2032, 0x1D02);
-            lock (Projectors.All) Projectors.All.Remove(last);
+            var last = Projectors.Add("127.0.0.16", "Projector-16", "MP-WU5503", 0xA091, 0x2032, 0x1D02, discoverable: false);
             try
             {
                 using (var mac = new MacApp())
