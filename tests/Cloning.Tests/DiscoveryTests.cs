@@ -42,16 +42,20 @@ namespace Cloning.Tests
                 Assert.True(app.WaitListed(gone.Address));
                 app.Check(gone.Address);
                 Assert.True(app.Row(gone.Address).Checked);
-                Projectors.Remove(gone);
+                Projectors.Silence(gone, true);
                 Assert.True(Ui.WaitFor(() => !app.Row(gone.Address).Checked
                     && app.Row(gone.Address).SubItems[(int)Column.Checkbox].ForeColor == Color.Gray, 40));
+                Assert.Equal(("", "Unknown"), (app.Cell(gone.Address, Column.Name), app.Cell(gone.Address, Column.Model)));
                 // A grey row cannot be checked again (the form's own ItemCheck rule; Mono does not
                 // apply the rule's answer to a check made from code, so the handler is asked directly).
                 var args = new ItemCheckEventArgs(Ui.Run(() => app.Row(gone.Address).Index), CheckState.Checked, CheckState.Unchecked);
                 Ui.Run(() => app.Form.GetType().GetMethod("listView1_ItemCheck", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(app.Form, new object[] { app.List, args }));
                 Assert.Equal(CheckState.Unchecked, args.NewValue);
+                Projectors.Silence(gone, false);
+                Assert.True(Ui.WaitFor(() => app.Row(gone.Address).SubItems[(int)Column.Checkbox].ForeColor == Color.Black, 40));
             }
+            Projectors.Remove(gone);
         }
 
         [Fact]

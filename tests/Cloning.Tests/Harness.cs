@@ -160,17 +160,25 @@ namespace Cloning.Tests
             return p;
         }
 
-        /// <summary>Takes a projector off the network: its ports close and its address goes.</summary>
+        /// <summary>Takes a projector away for good: its ports close and its address goes.</summary>
         public static void Remove(Projector p)
         {
             lock (All) All.Remove(p);
             p.Stop();
+            Silence(p, false);
             Ip("addr del " + p.Address + "/32 dev lo");
         }
 
-        static void Ip(string args)
+        /// <summary>Switches a projector off (or on again) as the network sees it: its address stays, its packets are dropped.</summary>
+        public static void Silence(Projector p, bool silent)
         {
-            using (var ip = Process.Start(new ProcessStartInfo("ip", args) { UseShellExecute = false, RedirectStandardError = true }))
+            foreach (string way in new[] { " -s ", " -d " })
+                Ip((silent ? "-A" : "-D") + " INPUT" + way + p.Address + " -j DROP", "iptables");
+        }
+
+        static void Ip(string args, string command = "ip")
+        {
+            using (var ip = Process.Start(new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardError = true }))
                 ip.WaitForExit();
         }
 

@@ -90,7 +90,7 @@ namespace Cloning.Tests
             using (var app = new App())
             {
                 Assert.True(app.WaitListed("127.0.0.2", "127.0.0.3", "127.0.0.4", gone.Address));
-                Projectors.Remove(gone);
+                Projectors.Silence(gone, true);
                 Assert.True(Ui.WaitFor(() => app.Row(gone.Address).SubItems[(int)Column.Checkbox].ForeColor == Color.Gray, 40));
 
                 Ui.Click(app.Form, "SelectToolStripMenuItem_Click");
@@ -102,6 +102,7 @@ namespace Cloning.Tests
                 Ui.Click(app.Form, "TargetModelSelectMenuItem_Click");
                 Assert.True(Ui.WaitFor(() => Checked(app).SequenceEqual(new[] { "127.0.0.2", "127.0.0.3" })));
             }
+            Projectors.Remove(gone);
         }
 
         [Fact]

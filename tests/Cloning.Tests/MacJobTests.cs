@@ -54,13 +54,17 @@ namespace Cloning.Tests
                 int row = mac.Table().FindIndex(r => r[3] == gone.Address) + 1;
                 mac.Send("check " + row);
                 Assert.True(mac.WaitFor(() => mac.Row(gone.Address)[0] == "[x]"));
-                Projectors.Remove(gone);
+                Projectors.Silence(gone, true);
                 Assert.True(mac.WaitFor(() => mac.Row(gone.Address).Length > 6 && mac.Row(gone.Address)[0] == "[ ]", 40), mac.ToString());
+                Assert.Equal(new[] { "", "Unknown" }, mac.Row(gone.Address).Skip(1).Take(2));
                 mac.Send("check " + row);
                 mac.Send("table");
                 System.Threading.Thread.Sleep(1000);
                 Assert.Equal("[ ]", mac.Row(gone.Address)[0]);
+                Projectors.Silence(gone, false);
+                Assert.True(mac.WaitFor(() => mac.Row(gone.Address).Length == 6, 40), mac.ToString());
             }
+            Projectors.Remove(gone);
         }
 
         [Fact]
