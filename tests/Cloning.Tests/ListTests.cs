@@ -75,6 +75,7 @@ namespace Cloning.Tests
                     Ui.Post(() => form.Close());
                     Assert.Equal("You can not close the form until processing is complete.", Ui.Answer());
                     Assert.True(Ui.WaitFor(() => Ui.Field<Button>(form, "Start").Enabled));
+                    Assert.Equal("Canceled", Ui.Run(() => Ui.Field<Label>(form, "Status_Label").Text));
                     Assert.Null(app.Row("127.0.0.9"));
                     Ui.Post(() => form.Close());
                     Assert.True(Ui.WaitFor(() => form.IsDisposed));

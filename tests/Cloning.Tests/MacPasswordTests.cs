@@ -134,6 +134,8 @@ namespace Cloning.Tests
                 Assert.Equal("Unlock", mac.Row(P1)[5]);
                 Assert.Equal("Unlock", mac.Row(P2)[5]);
                 Projectors.SetPassword(Projectors.P2, "1234", unlockedBy: "another-host");
+                mac.Send("click LockButton");
+                Assert.Contains("Please select a projector.", mac.Answer());
                 Check(mac, P1, P2);
                 mac.Send("click LockButton");
                 Assert.True(mac.WaitFor(() => mac.Row(P1)[5] == "Lock" && mac.Row(P2)[5] == "Occupied", 60), mac.ToString());

@@ -2022,7 +2022,7 @@ namespace Cloning_Mac
 
         private async Task<bool> btnLockAsync()
         {
-            if (ListCount() == 0)
+            if (ListCheckCount() == 0)
             {
                 MainWindowDelegate.Show("Please select a projector.", "");
                 return false;

@@ -201,7 +201,7 @@ namespace Projector_Data_Cloning_Application
                         Status_Label.Text = "Canceled";
                         progressBar1.Value = 0;
                         Stopper = false;
-                        break;
+                        return;
                     }
                     // S4 holds the start octet as set by IP_Check. Only the last octet steps. The
                     // first three stay as entered.
@@ -226,7 +226,7 @@ namespace Projector_Data_Cloning_Application
                         Status_Label.Text = "Canceled";
                         progressBar1.Value = 0;
                         Stopper = false;
-                        break;
+                        return;
                     }
                     if (ListCheck)
                     {
@@ -261,14 +261,14 @@ namespace Projector_Data_Cloning_Application
                     }
                     progressBar1.Value = (i + 1);
                 }
-                // The list is sorted once, after the loop, rather than after each add.
-                main.SortList();
             }
             catch (Exception)
             {
             }
             finally
             {
+                // The list is sorted once, after the loop or its cancel, rather than after each add.
+                main.SortList();
                 Start.Enabled = true;
                 Cancel.Enabled = false;
                 Stopper = false;
