@@ -109,7 +109,7 @@ namespace Foundation
         }
     }
 
-    /// <summary>The program's bundle: its folder, with Info.plist beside the exe.</summary>
+    /// <summary>The program's bundle: its folder, with Info.plist beside the exe and its resources in Resources/.</summary>
     public class NSBundle : NSObject
     {
         public static NSBundle MainBundle { get; } = new NSBundle();
@@ -125,7 +125,7 @@ namespace Foundation
 
         public string PathForResource(string name, string type)
         {
-            string path = Path.Combine(BundlePath, string.IsNullOrEmpty(type) ? name : name + "." + type);
+            string path = Path.Combine(BundlePath, "Resources", string.IsNullOrEmpty(type) ? name : name + "." + type);
             return File.Exists(path) ? path : null;
         }
     }

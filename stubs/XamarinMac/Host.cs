@@ -24,6 +24,7 @@ namespace AppKit
         static readonly List<NSWindow> windows = new List<NSWindow>();   // [0] the main window, then presented ones
         static readonly Dictionary<NSViewController, XElement> scenes = new Dictionary<NSViewController, XElement>();
         static NSTableView shownTable;
+        static readonly Dictionary<NSObject, string[]> selectors = new Dictionary<NSObject, string[]>();   // the actions each control or menu item sends
 
         public static void Print(string line) { lock (printLock) { Console.WriteLine(line); Console.Out.Flush(); } }
 
@@ -186,6 +187,7 @@ namespace AppKit
         static void Join(XElement e, NSObject control, NSViewController owner)
         {
             Action clicked = null;
+            selectors[control] = e.Elements("connections").Elements("action").Select(a => (string)a.Attribute("selector")).ToArray();
             foreach (var action in e.Elements("connections").Elements("action"))
             {
                 string selector = (string)action.Attribute("selector");
@@ -197,6 +199,8 @@ namespace AppKit
             if (control is NSControl c) c.Clicked += clicked;
             if (control is NSMenuItem m) m.Clicked += clicked;
         }
+
+        static bool Sends(NSObject control, string selector) => selectors.TryGetValue(control, out var sent) && sent.Contains(selector);
 
         static MethodInfo ActionMethod(object target, string selector) =>
             target?.GetType().GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance)
@@ -293,11 +297,13 @@ namespace AppKit
                 case "table": PrintTable(shownTable ?? controls.OfType<NSTableView>().First()); break;
                 case "close": if (TopWindow == windows[0]) windows[0].PerformClose(windows[0]); else TopWindow.Close(); break;
                 case "click":
-                    var control = controls.OfType<NSControl>().FirstOrDefault(c => c.Name == arg && !c.Hidden);
+                    // An action selector reaches the program only through a shown control or menu item that sends it.
+                    string selector = arg.EndsWith(":") ? arg : arg + ":";
+                    var control = controls.OfType<NSControl>().FirstOrDefault(c => (c.Name == arg || Sends(c, selector)) && !c.Hidden);
                     if (control != null) { if (control.Enabled) control.PerformClick(control); else Print("=== " + arg + " is disabled"); break; }
-                    var item = vc == MainController ? objects.Values.OfType<NSMenuItem>().FirstOrDefault(m => m.Title == arg && !m.Hidden && m.Clicked != null) : null;
+                    var item = vc == MainController ? objects.Values.OfType<NSMenuItem>().FirstOrDefault(m => (m.Title == arg || m.Enabled && Sends(m, selector)) && !m.Hidden && m.Clicked != null) : null;
                     if (item != null) { item.Clicked(); break; }
-                    Invoke(vc, arg.EndsWith(":") ? arg : arg + ":", vc);
+                    Print("=== No action " + selector);
                     break;
                 case "type":
                     var field = controls.OfType<NSTextField>().FirstOrDefault(c => c.Name == words[1]);

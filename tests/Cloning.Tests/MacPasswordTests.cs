@@ -155,6 +155,8 @@ namespace Cloning.Tests
                 mac.Send("click Close");
                 mac.Await("=== Closed: ViewOption");
                 Assert.DoesNotContain("PasswordReset [button]", mac.ToString());
+                mac.Send("click ResetPasswordClick");
+                Assert.NotNull(mac.Await("=== No action ResetPasswordClick:"));
             }
             Projectors.SetPassword(Projectors.P1, "1234");
             using (var mac = Start("-PasswordResetEnable"))
@@ -187,6 +189,7 @@ namespace Cloning.Tests
 
                 mac.Send("click Version");
                 Assert.NotNull(mac.Await("AppName: Projector Data Cloning Application : Version 1.0"));
+                Assert.NotNull(mac.Await("Copyright: Copyright"));
                 mac.Send("click OK");
                 Assert.NotNull(mac.Await("=== Closed: VersionInfomation"));
             }
