@@ -153,7 +153,7 @@ namespace Cloning.Tests
         /// <summary>Switches a projector on; one that is not discoverable does not answer discovery, only a scan.</summary>
         public static Projector Add(string address, string name, string model, ushort c1005, ushort c1006, ushort c1007, bool discoverable = true)
         {
-            Ip("addr add " + address + "/32 dev lo");
+            Run("ip", "addr add " + address + "/32 dev lo");
             var p = new Projector(address, name, model, c1005, c1006, c1007, Path.Combine(Root, address));
             p.Start();
             if (discoverable) lock (All) All.Add(p);
@@ -166,20 +166,20 @@ namespace Cloning.Tests
             lock (All) All.Remove(p);
             p.Stop();
             Silence(p, false);
-            Ip("addr del " + p.Address + "/32 dev lo");
+            Run("ip", "addr del " + p.Address + "/32 dev lo");
         }
 
         /// <summary>Switches a projector off (or on again) as the network sees it: its address stays, its packets are dropped.</summary>
         public static void Silence(Projector p, bool silent)
         {
             foreach (string way in new[] { " -s ", " -d " })
-                Ip((silent ? "-A" : "-D") + " INPUT" + way + p.Address + " -j DROP", "iptables");
+                Run("iptables", (silent ? "-A" : "-D") + " INPUT" + way + p.Address + " -j DROP");
         }
 
-        static void Ip(string args, string command = "ip")
+        static void Run(string command, string args)
         {
-            using (var ip = Process.Start(new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardError = true }))
-                ip.WaitForExit();
+            using (var process = Process.Start(new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardError = true }))
+                process.WaitForExit();
         }
 
         /// <summary>Gives a projector a password file and, if a host is named, an unlock held by that host.</summary>
