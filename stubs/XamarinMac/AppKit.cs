@@ -210,6 +210,12 @@ namespace AppKit
         public bool Hidden { get; set; }
         public bool Enabled { get; set; } = true;
         internal Action Clicked;
+        /// <summary>The item whose submenu holds this one, and whether that menu enables its items by itself
+        /// (autoenablesItems, on unless the storyboard says NO), so that Enabled has no effect.</summary>
+        internal NSMenuItem ParentItem;
+        internal bool AutoEnabled;
+        /// <summary>Whether it can be chosen: it and every item above it are enabled.</summary>
+        internal bool Usable => (AutoEnabled || Enabled) && (ParentItem == null || ParentItem.Usable);
     }
 
     public class NSColor : NSObject

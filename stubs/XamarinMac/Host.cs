@@ -77,7 +77,12 @@ namespace AppKit
                 objects[(string)custom.Attribute("id")] = Create(custom);
             NSApplication.SharedApplication.Delegate = objects.Values.OfType<NSApplicationDelegate>().FirstOrDefault();
             foreach (var item in app.Descendants("menuItem"))
-                objects[(string)item.Attribute("id")] = new NSMenuItem { Title = (string)item.Attribute("title") ?? "", Hidden = (string)item.Attribute("hidden") == "YES" };
+                objects[(string)item.Attribute("id")] = new NSMenuItem
+                {
+                    Title = (string)item.Attribute("title") ?? "", Hidden = (string)item.Attribute("hidden") == "YES",
+                    AutoEnabled = (string)item.Parent.Parent.Attribute("autoenablesItems") != "NO",
+                    ParentItem = item.Ancestors("menuItem").Select(m => (NSMenuItem)objects[(string)m.Attribute("id")]).FirstOrDefault(),   // made before it
+                };
             foreach (var custom in app.Parent.Elements("customObject"))
                 Connect(custom, objects[(string)custom.Attribute("id")]);
             foreach (var item in app.Descendants("menuItem"))
@@ -147,6 +152,7 @@ namespace AppKit
                 var control = (NSView)Create(c, controlTypes[c.Name.LocalName]);
                 control.Hidden = (string)c.Attribute("hidden") == "YES";
                 if (control is NSButton b) b.Title = (string)c.Attribute("title") ?? (string)c.Element("buttonCell")?.Attribute("title") ?? "";
+                if (control is NSTextField f) f.Editable = c.Elements().Any(x => (string)x.Attribute("key") == "cell" && (string)x.Attribute("editable") == "YES");
                 if (control is NSTableView table)
                     foreach (var col in c.Descendants("tableColumn"))
                     {
@@ -279,7 +285,7 @@ namespace AppKit
             foreach (var v in Controls(vc).Where(v => v.Name != null && !v.Hidden))
                 Print("  " + v.Name + (v is NSTextField t ? ": " + t.StringValue : v is NSButton b ? " [button" + (b.Enabled ? "" : ", disabled") + "]" : ""));
             if (vc == MainController)
-                Print("  menu: " + string.Join(", ", objects.Values.OfType<NSMenuItem>().Where(m => !m.Hidden && m.Clicked != null).Select(m => m.Title)));
+                Print("  menu: " + string.Join(", ", objects.Values.OfType<NSMenuItem>().Where(m => !m.Hidden && m.Clicked != null).Select(m => m.Title + (m.Usable ? "" : " [disabled]"))));
         }
 
         static void Command(string line)
@@ -297,17 +303,20 @@ namespace AppKit
                 case "table": PrintTable(shownTable ?? controls.OfType<NSTableView>().First()); break;
                 case "close": if (TopWindow == windows[0]) windows[0].PerformClose(windows[0]); else TopWindow.Close(); break;
                 case "click":
-                    // An action selector reaches the program only through a shown control or menu item that sends it.
+                    // An action selector reaches the program only through a shown control or menu item that sends it;
+                    // a disabled one, or an item under a disabled one, takes no click.
                     string selector = arg.EndsWith(":") ? arg : arg + ":";
                     var control = controls.OfType<NSControl>().FirstOrDefault(c => (c.Name == arg || Sends(c, selector)) && !c.Hidden);
                     if (control != null) { if (control.Enabled) control.PerformClick(control); else Print("=== " + arg + " is disabled"); break; }
-                    var item = vc == MainController ? objects.Values.OfType<NSMenuItem>().FirstOrDefault(m => (m.Title == arg || m.Enabled && Sends(m, selector)) && !m.Hidden && m.Clicked != null) : null;
-                    if (item != null) { item.Clicked(); break; }
+                    var item = vc == MainController ? objects.Values.OfType<NSMenuItem>().FirstOrDefault(m => (m.Title == arg || Sends(m, selector)) && !m.Hidden && m.Clicked != null) : null;
+                    if (item != null) { if (item.Usable) item.Clicked(); else Print("=== " + arg + " is disabled"); break; }
                     Print("=== No action " + selector);
                     break;
                 case "type":
-                    var field = controls.OfType<NSTextField>().FirstOrDefault(c => c.Name == words[1]);
+                    // Typing reaches only a shown, enabled, editable field.
+                    var field = controls.OfType<NSTextField>().FirstOrDefault(c => c.Name == words[1] && !c.Hidden);
                     if (field == null) { Print("=== No field " + words[1]); break; }
+                    if (!field.Enabled || !field.Editable) { Print("=== " + words[1] + (field.Enabled ? " is not editable" : " is disabled")); break; }
                     field.Type(words.Length > 2 ? words[2] : "");
                     break;
                 case "check":

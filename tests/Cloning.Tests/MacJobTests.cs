@@ -149,6 +149,8 @@ namespace Cloning.Tests
                 Assert.Contains("Selected file is incorrect.", mac.Answer());
                 mac.Choose("btnWriteDataFile", data);
                 Assert.NotNull(mac.Await("lbTargetModel: LP-EU5002"));
+                mac.Send("type Write_Data_File " + other);
+                Assert.NotNull(mac.Await("=== Write_Data_File is not editable"));
                 mac.Send("close");
                 mac.Answer(1);
                 mac.Await("=== Terminated");
@@ -178,7 +180,11 @@ namespace Cloning.Tests
                 mac.Send("check 2");
                 string ip = mac.Table()[0][3];
                 mac.Send("click ReadButton");
+                mac.Send("click Select all");
+                Assert.NotNull(mac.Await("=== Select all is disabled"));
+                Assert.NotNull(mac.Await("Reading..."));
                 Assert.True(mac.WaitFor(() => mac.Row(ip)[4] == "Read:Completed", 60));
+                Assert.Single(mac.Table(), r => r[0] == "[x]");
                 string file = Directory.GetFiles(folder).Single();
                 var projector = Projectors.All.First(p => p.Address == ip);
                 Assert.Matches("^" + projector.Name + "_" + ip.Replace(".", "\\.") + @"_\d{12}\.zip$", Path.GetFileName(file));
