@@ -284,10 +284,10 @@ namespace AppKit
             Host.Print("=== Open panel: " + Message + " (" + (CanChooseDirectories ? "a folder" : "a file") + ", from " + DirectoryUrl?.Path + "): type a path, empty to cancel");
             string line = Host.ReadLine();
             if (string.IsNullOrWhiteSpace(line)) return (int)NSModalResponse.Cancel;
-            // As when the user goes to the folder shown and chooses there: a folder is both the
-            // chosen URL and the panel's directory; a file's directory is its folder.
+            // As when the user selects the file or folder in its folder's listing: the panel's
+            // directory is that folder.
             Url = new NSUrl(line.Trim());
-            DirectoryUrl = CanChooseDirectories ? Url : new NSUrl(System.IO.Path.GetDirectoryName(Url.Path));
+            DirectoryUrl = new NSUrl(System.IO.Path.GetDirectoryName(Url.Path));
             return (int)NSModalResponse.OK;
         }
     }

@@ -176,6 +176,14 @@ namespace Cloning.Tests
                 Run("iptables", (silent ? "-A" : "-D") + " INPUT" + way + p.Address + " -j DROP");
         }
 
+        /// <summary>Makes a projector refuse FTP connections (or take them again) while its command port still answers.</summary>
+        public static void RefuseFtp(Projector p, bool refused) =>
+            Run("iptables", (refused ? "-A" : "-D") + " INPUT -d " + p.Address + " -p tcp --dport 21 -j REJECT --reject-with tcp-reset");
+
+        /// <summary>A projector's transfer mode, as a Get of 0x2E00 on its command port reads it.</summary>
+        public static int TransferMode(Projector p) =>
+            p.Command(new byte[] { 0xBE, 0xEF, 0x03, 0x06, 0x00, 0x0E, 0xB3, 0x02, 0x00, 0x00, 0x2E, 0x00, 0x00 })[1];
+
         static void Run(string command, string args)
         {
             using (var process = Process.Start(new ProcessStartInfo(command, args) { UseShellExecute = false, RedirectStandardError = true }))

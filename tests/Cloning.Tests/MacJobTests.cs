@@ -218,6 +218,23 @@ namespace Cloning.Tests
                 Assert.True(mac.WaitFor(() => mac.Row("127.0.0.2")[4] == "Write:Completed" && mac.Row("127.0.0.3")[4] == "Write:Completed", 60));
                 Assert.Equal(cloned, Projectors.P1.Data);
                 Assert.Equal(cloned, Projectors.P2.Data);
+
+                // A password that cannot be sent during a write leaves the projector out of transfer mode.
+                Assert.True(mac.Ready());
+                mac.Send("check " + (mac.Table().FindIndex(r => r[3] == "127.0.0.3") + 1));
+                mac.Send("click WriteButton");
+                Assert.Contains("Password is not set.", mac.Answer(1, 60));
+                mac.Await("=== Sheet: PassSet");
+                Projectors.RefuseFtp(Projectors.P1, true);
+                try
+                {
+                    foreach (var entry in new[] { "type NewPassword 1234", "type Hint digits", "click OKState" })
+                        mac.Send(entry);
+                    Assert.True(mac.WaitFor(() => mac.Row("127.0.0.2")[4] == "Password:Error", 60), mac.ToString());
+                    Assert.True(mac.Ready());
+                }
+                finally { Projectors.RefuseFtp(Projectors.P1, false); }
+                Assert.Equal(0, Projectors.TransferMode(Projectors.P1));
             }
         }
 

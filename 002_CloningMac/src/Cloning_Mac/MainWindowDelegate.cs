@@ -58,7 +58,8 @@ namespace Cloning_Mac
                         if (Ret) { Ret = appDelegate.Controller.TimeEndAsync(); }
                     });
 
-                    return true;
+                    if (!Ret) { ShowModal("It can not be finished.", "Failed to communicate with the projector.\nPlease wait a while and try again."); }
+                    return Ret;
                 }
                 else
                 {
@@ -67,6 +68,7 @@ namespace Cloning_Mac
             }
             catch (Exception e)
             {
+                ShowModal("It can not be finished.", e.Message);
                 return false;
             }
         }
@@ -81,11 +83,12 @@ namespace Cloning_Mac
             int EndCount = 0;
             //Completion method
             bool Judge = false;
-            FTP_Client FTP;
+            FTP_Client FTP = null;
 
             for (int i = 0; i < Count; i++)
             {
                 Judge = false;
+                EndCount = 0;
                 //Execute without error
                 while (Judge == false)
                 {
@@ -103,9 +106,6 @@ namespace Cloning_Mac
 
                         //Lock setting
                         Judge = await FTP.FTP_AuthenticateFile_DeleteAsync();
-                        // Judge is reset to false right after the call, so every pass counts as a
-                        // failure and the loop ends only through the retry limit.
-                        Judge = false;
 
                         //Ending FTP
                         FTP.End_Socket();
@@ -119,6 +119,9 @@ namespace Cloning_Mac
                     }
                     catch
                     {
+                        //Ending FTP
+                        FTP?.End_Socket();
+
                         //FTP instance erasure
                         FTP = null;
                         EndCount++;
@@ -130,7 +133,7 @@ namespace Cloning_Mac
                     Thread.Sleep(100);
                 }
             }
-            if (Judge == false) { ShowModal("", "");}
+            if (Judge == false) { ShowModal("", "Failed to communicate with the projector.\nPlease wait a while and try again.");}
             return Judge;
         }
 

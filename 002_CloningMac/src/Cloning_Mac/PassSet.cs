@@ -177,7 +177,7 @@ namespace Cloning_Mac
 			}
 			
 			try{
-			if(timeoutTimer.Enabled){
+			if(timeoutTimer != null){
 				timeoutTimer.Dispose();
 			}
 			} catch {

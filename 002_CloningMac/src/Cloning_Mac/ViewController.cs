@@ -526,7 +526,7 @@ namespace Cloning_Mac
                             }
                         }
                     });
-                    int Count = dataSource.Products.Count;
+                    int Count = ProjectorList.Count;
                     for (int i = 0; i < Count; i++)
                     {
                         if (ProjectorList[i].ConnectionStateChange == true)
@@ -1421,13 +1421,13 @@ namespace Cloning_Mac
             openPanel.CanChooseDirectories = true;
             openPanel.AllowsMultipleSelection = false;
             openPanel.Message = "Read Data Folder";
-            openPanel.DirectoryUrl = NSUrl.CreateFileUrl(Read_Data_Folder.StringValue.Split());
+            openPanel.DirectoryUrl = NSUrl.CreateFileUrl(new[] { Read_Data_Folder.StringValue });
             try
             {
                 var button = openPanel.RunModal();
                 if (button == (int)NSModalResponse.OK)
                 {
-                    GetFolderPath = openPanel.DirectoryUrl.Path;
+                    GetFolderPath = openPanel.Url.Path;
                     SetFolderPath();
                 }
                 else
@@ -2539,9 +2539,9 @@ namespace Cloning_Mac
                             Check.Dispose();
                             return false;
                         }
-                        if (System.IO.File.Exists(filename))
+                        if (System.IO.File.Exists(destinationPath))
                         {
-                            System.IO.File.Delete(filename);
+                            System.IO.File.Delete(destinationPath);
                         }
                         if (!Check.FileExists(Read_Data_Folder.StringValue))
                         {
@@ -2554,18 +2554,18 @@ namespace Cloning_Mac
                         if (!Identification.Model_Identification_Processing(CachesPath + "/pj_data.zip"))
                         {
                             List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
-                            if (System.IO.File.Exists(filename))
+                            if (System.IO.File.Exists(destinationPath))
                             {
-                                System.IO.File.Delete(filename);
+                                System.IO.File.Delete(destinationPath);
                             }
                             return false;
                         }
                         else if (!Identification.FileModelName.Equals(modelName))
                         {
                             List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
-                            if (System.IO.File.Exists(filename))
+                            if (System.IO.File.Exists(destinationPath))
                             {
-                                System.IO.File.Delete(filename);
+                                System.IO.File.Delete(destinationPath);
                             }
                             return false;
                         }
@@ -2927,6 +2927,7 @@ namespace Cloning_Mac
             }
             catch
             {
+                MainWindowDelegate.Show("Write file not found.", "");
                 return false;
             }
 
@@ -3178,6 +3179,10 @@ namespace Cloning_Mac
                                         List_StatusUpdate(i, NSColor.Red, "Password:Error");
                                         List_Highlighting(i, false);
                                         await Task.Delay(100);
+                                        await Task.Run(() =>
+                                         {
+                                             return write.TransferMode_OFF(IP);
+                                         });
                                         continue;
                                     }
                                     else
@@ -3185,6 +3190,10 @@ namespace Cloning_Mac
                                         List_StatusUpdate(i, NSColor.Red, "Password:Error");
                                         List_Highlighting(i, false);
                                         await Task.Delay(100);
+                                        await Task.Run(() =>
+                                         {
+                                             return write.TransferMode_OFF(IP);
+                                         });
                                         continue;
                                     }
                                 }
