@@ -176,9 +176,10 @@ namespace Cloning.Tests
                 Run("iptables", (silent ? "-A" : "-D") + " INPUT" + way + p.Address + " -j DROP");
         }
 
-        /// <summary>Makes a projector refuse FTP connections (or take them again) while its command port still answers.</summary>
-        public static void RefuseFtp(Projector p, bool refused) =>
-            Run("iptables", (refused ? "-A" : "-D") + " INPUT -d " + p.Address + " -p tcp --dport 21 -j REJECT --reject-with tcp-reset");
+        /// <summary>Makes a projector refuse FTP connections, or only the next one (or take them again), while its command port still answers.</summary>
+        public static void RefuseFtp(Projector p, bool refused, bool once = false) =>
+            Run("iptables", (refused ? "-A" : "-D") + " INPUT -d " + p.Address + " -p tcp --dport 21 --syn"
+                + (once ? " -m limit --limit 1/hour --limit-burst 1" : "") + " -j REJECT --reject-with tcp-reset");
 
         /// <summary>A projector's transfer mode, as a Get of 0x2E00 on its command port reads it.</summary>
         public static int TransferMode(Projector p) =>

@@ -179,14 +179,21 @@ namespace Cloning.Tests
                 Assert.Contains("Only one projector can be selected.", mac.Answer());
                 mac.Send("check 2");
                 string ip = mac.Table()[0][3];
-                mac.Send("click ReadButton");
-                mac.Send("click Select all");
-                Assert.NotNull(mac.Await("=== Select all is disabled"));
-                Assert.NotNull(mac.Await("Reading..."));
-                Assert.True(mac.WaitFor(() => mac.Row(ip)[4] == "Read:Completed", 60));
+                var projector = Projectors.All.First(p => p.Address == ip);
+                // The download is tried again when the projector refuses its first FTP connection.
+                Projectors.RefuseFtp(projector, true, once: true);
+                try
+                {
+                    mac.Send("click ReadButton");
+                    mac.Send("click Select all");
+                    Assert.NotNull(mac.Await("=== Select all is disabled"));
+                    Assert.NotNull(mac.Await("Reading..."));
+                    Assert.True(mac.WaitFor(() => mac.Row(ip)[4].StartsWith("Read:"), 60));
+                }
+                finally { Projectors.RefuseFtp(projector, false, once: true); }
+                Assert.Equal("Read:Completed", mac.Row(ip)[4]);
                 Assert.Single(mac.Table(), r => r[0] == "[x]");
                 string file = Directory.GetFiles(folder).Single();
-                var projector = Projectors.All.First(p => p.Address == ip);
                 Assert.Matches("^" + projector.Name + "_" + ip.Replace(".", "\\.") + @"_\d{12}\.zip$", Path.GetFileName(file));
                 Assert.Equal(projector.Data, File.ReadAllBytes(file));
             }

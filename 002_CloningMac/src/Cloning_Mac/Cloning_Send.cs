@@ -197,10 +197,9 @@ namespace Cloning_Mac
                 }
                 uri = null;
 
-                // Only this exact message counts as retryable (-5). Every other failure, including
-                // a missing remote file, returns -1, so callers stop retrying. The check depends
-                // on the runtime's message text.
-                if (e.Message == "Unable to connect to remote server") {
+                // Only a failure to connect counts as retryable (-5). Every other failure,
+                // including a missing remote file, returns -1, so callers stop retrying.
+                if (e is WebException && ((WebException)e).Status == WebExceptionStatus.ConnectFailure) {
                     return (-5);
                 } else  {
                     ret = -1;

@@ -74,6 +74,10 @@ namespace Cloning_Mac
         /// </summary>
         public Socket Send_Com;
 
+        // The receive of a command whose reply did not come within 5 s. The next command first
+        // waits for it, so that late reply is not read as its own.
+        private Task pendingReceive;
+
         /// <summary>
         /// Timeout用
         /// </summary>
@@ -253,6 +257,10 @@ namespace Cloning_Mac
             if (Send_Com == null)
                 return bRet;
 
+            if (pendingReceive != null && !pendingReceive.Wait(5000))
+                return bRet;
+            pendingReceive = null;
+
             // Every request is exactly 13 bytes; a partial Send is treated as failure with bRet
             // still false.
             byte[] packet = new byte[13];
@@ -296,9 +304,9 @@ namespace Cloning_Mac
                         {
                             //時間切れ
                             System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : TimeOut(Get)");
-                            // On a timeout the receive task keeps blocking on the socket, so a
-                            // late reply could be read by that task rather than by the next
-                            // command.
+                            pendingReceive = t;
+                            // On a timeout the receive task keeps blocking on the socket; the
+                            // next command waits for it to take the late reply.
                             return false;
                         }
                     }
@@ -386,6 +394,10 @@ namespace Cloning_Mac
             if (Send_Com == null)
                 return bRet;
 
+            if (pendingReceive != null && !pendingReceive.Wait(5000))
+                return bRet;
+            pendingReceive = null;
+
             byte[] packet = new byte[13];
 
             // A 13-byte packet is always sent; partial sends fail without reading a reply.
@@ -428,6 +440,7 @@ namespace Cloning_Mac
                         {
                             //時間切れ
                             System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : TimeOut(Set)");
+                            pendingReceive = t;
                             return false;
                         }
                     }
@@ -487,6 +500,10 @@ namespace Cloning_Mac
             if (Send_Com == null)
                 return bRet;
 
+            if (pendingReceive != null && !pendingReceive.Wait(5000))
+                return bRet;
+            pendingReceive = null;
+
             byte[] packet = new byte[13];
 
             PJCmd.PJCMD_GetCommand(6, Command, 0, ref packet, 13);
@@ -528,6 +545,7 @@ namespace Cloning_Mac
                         {
                             //時間切れ
                             System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : TimeOut(Exe)");
+                            pendingReceive = t;
                             return false;
                         }
                     }

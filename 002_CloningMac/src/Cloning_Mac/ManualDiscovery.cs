@@ -277,7 +277,7 @@ namespace Cloning_Mac
             string end = num.ToString();
 
             string eip = S1 + "." + S2 + "." + S3 + "." + end;
-            if (!System.Net.IPAddress.TryParse(SIP, out System.Net.IPAddress ip2)) { return false; };
+            if (!System.Net.IPAddress.TryParse(eip, out System.Net.IPAddress ip2)) { return false; };
             // The scan counts upward from the start octet, so a start of 20 with an end of 10 is
             // rejected.
             if (int.Parse(S4) > int.Parse(end)) { return false; };
@@ -506,7 +506,8 @@ namespace Cloning_Mac
             }
             catch (Exception ex)
             {
-
+                MainWindowDelegate.ShowModal("", ex.Message);
+                return;
             }
             finally
             {

@@ -79,7 +79,7 @@ namespace Cloning_Mac
 							buf[i] = (byte)Convert.ToInt32(x);
 							i++;
 						}
-						xml_Pass = Encoding.UTF8.GetString(buf);
+						xml_Pass = Encoding.UTF8.GetString(buf, 0, i);
 					}
 					else
 					{
@@ -106,7 +106,7 @@ namespace Cloning_Mac
 							buf[i] = (byte)Convert.ToInt32(x);
 							i++;
 						}
-						xml_Hint = Encoding.UTF8.GetString(buf);
+						xml_Hint = Encoding.UTF8.GetString(buf, 0, i);
 					}
 					else
 					{

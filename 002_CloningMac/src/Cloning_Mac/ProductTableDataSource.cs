@@ -124,17 +124,16 @@ namespace Cloning_Mac
                     case "IPAddress":
                         if (ascending)
                         {
-                            // Comparing ipToNum results as strings is ordinal, so numbers with
-                            // different digit counts sort by text; a 1-digit first octet such as
-                            // 9.x.x.x gives a shorter number that sorts after 10.x.x.x.
+                            // The ipToNum results are compared as numbers, so 9.x.x.x sorts
+                            // before 10.x.x.x.
                             Products.Sort((x, y) =>
-                                    string.Compare(ipToNum(x.IPAddress).ToString(), ipToNum(y.IPAddress).ToString(), StringComparison.Ordinal)
+                                    ipToNum(x.IPAddress).CompareTo(ipToNum(y.IPAddress))
                                         );
                         }
                         else
                         {
                             Products.Sort((x, y) =>
-                                  -1 * string.Compare(ipToNum(x.IPAddress).ToString(), ipToNum(y.IPAddress).ToString(), StringComparison.Ordinal)
+                                  -1 * ipToNum(x.IPAddress).CompareTo(ipToNum(y.IPAddress))
                                       );
                         }
                         break;

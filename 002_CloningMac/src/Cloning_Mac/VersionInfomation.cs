@@ -29,7 +29,7 @@ namespace Cloning_Mac
 
 				// Info.plistから情報を得る。
 				string plistPath = NSBundle.MainBundle.PathForResource("Info", "plist");
-				string copyright = plistPath ?? "Copyright © 2018-2020 Norverix, Ltd. All rights reserved.";
+				string copyright = (plistPath != null ? NSBundle.MainBundle.ObjectForInfoDictionary("NSHumanReadableCopyright")?.ToString() : null) ?? "Copyright © 2018-2020 Norverix, Ltd. All rights reserved.";
 
 
 				//アプリケーション名：バージョン

@@ -84,6 +84,7 @@ namespace Cloning_Mac
             }
 
             if (!FTP.FTP_Data_PutAsync().Result) {
+                FTP.FTP_Off();
                 return ret;
             }
 

@@ -28,10 +28,12 @@ namespace Cloning_Mac.Model_Identification
             }
 
             byte[] packagefile = FiletoByte(ZipFile);
-            // An unreadable or oversized file returns here before the reset, so the codes and name
-            // keep their values from the previous call.
             if (packagefile == null)
             {
+                x1005 = -1;
+                x1006 = -1;
+                x1007 = -1;
+                FileModelName = "";
                 return state;
             }
 
@@ -49,7 +51,7 @@ namespace Cloning_Mac.Model_Identification
             // and 0x0000 sum to 0x8503, which maps to CP-EU5001WN. Any split of the same total
             // passes.
             string model_pare_name = Model_Check.Model_Check_string(x1005 + x1006 + x1007);
-            if (FileModelName.Equals(model_pare_name) == false)
+            if (model_pare_name.Length == 0 || FileModelName.Equals(model_pare_name) == false)
             {
                 x1005 = -1;
                 x1006 = -1;
@@ -143,6 +145,11 @@ namespace Cloning_Mac.Model_Identification
             byte[] key_data = new byte[key_length];
             byte[] key_Mask = new byte[key_length];
             byte[] keyfile_name = new byte[key_length];
+            // A comment that is not a package can place the key outside the data.
+            if (address + key_pos + key_length > data.Length || address + 61 + key_length > data.Length)
+            {
+                return b;
+            }
             for (int ForSum = 0; ForSum < key_length; ForSum++)
             {
                 key_data[ForSum] = data[address + key_pos + ForSum];
@@ -157,10 +164,20 @@ namespace Cloning_Mac.Model_Identification
 
             // The masked name length is the byte at comment offset 7 + Pwd, XORed with FileGroup.
             // The result is 0 to 255. That same byte is also the first masked name byte.
+            if (address + (4 + 3 + Pwd) >= data.Length)
+            {
+                return b;
+            }
             byte sum_data = data[address + (4 + 3 + Pwd)];
             byte sum_mask = Convert.ToByte(FileGroup);
             int pwd_length = Convert.ToInt32(Convert.ToByte(sum_data ^ sum_mask));
 
+            // The masked name and its masks must both lie inside the data; the masks end with the
+            // 96-byte comment, so a length above 29 is not a package.
+            if (address + (4 + 3 + Pwd) + pwd_length > data.Length || address + 67 + pwd_length > data.Length)
+            {
+                return b;
+            }
             byte[] pwd_data = new byte[pwd_length];
             byte[] pwd_Mask = new byte[pwd_length];
             byte[] pwd_name = new byte[pwd_length];
