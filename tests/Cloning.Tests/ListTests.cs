@@ -69,6 +69,10 @@ namespace Cloning.Tests
                     Assert.Equal("255", Ui.Run(() => Ui.Field<TextBox>(form, "S_IPBox1").Text));
                     Assert.Equal("255", Ui.Run(() => Ui.Field<TextBox>(form, "E_IP1").Text));
                     Ui.WaitFor(() => Ui.Field<Button>(form, "Start").Enabled);
+                    // Pasted text that is no number stays for Start to refuse.
+                    Assert.Null(Ui.Run(() => { try { Ui.Field<TextBox>(form, "S_IPBox1").Text = "1a"; return null; } catch (Exception e) { return e; } }));
+                    Ui.Post(() => Ui.Field<Button>(form, "Start").PerformClick());
+                    Assert.Equal("The entered content is invalid.", Ui.Answer());
 
                     App.Fill(form, "Start", ("S_IPBox1", "127"), ("S_IPBox2", "0"), ("S_IPBox3", "0"), ("S_IPBox4", "1"), ("E_IP", "9"));
                     Ui.Post(() => Ui.Field<Button>(form, "Cancel").PerformClick());

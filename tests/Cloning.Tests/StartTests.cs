@@ -67,5 +67,37 @@ namespace Cloning.Tests
             }
             finally { listener.Stop(); }
         }
+
+        [Fact]
+        public void PJCommand_takes_a_late_reply_before_it_sends_the_next_command()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 9720);
+            listener.Start();
+            try
+            {
+                var server = System.Threading.Tasks.Task.Run(() =>
+                {
+                    using (var s = listener.AcceptSocket())
+                    {
+                        var frame = new byte[13];
+                        Action read = () => { for (int got = 0; got < 13; ) got += s.Receive(frame, got, 13 - got, SocketFlags.None); };
+                        byte[] late = { 0x1D, 0x01, 0x00 }, next = { 0x1D, 0x02, 0x00 };
+                        read();
+                        System.Threading.Thread.Sleep(6000);   // the first reply comes after the 5 s wait
+                        // A next command already sent is answered in the same packet.
+                        if (s.Available >= 13) { read(); s.Send(late.Concat(next).ToArray()); }
+                        else { s.Send(late); read(); s.Send(next); }
+                    }
+                });
+                var pj = new PJCommand("127.0.0.1");
+                Assert.True(pj.PJCommand_init());
+                ushort value = 0;
+                Assert.False(pj.GetCloningTransferMode(ref value));
+                Assert.True(pj.GetCloningTransferMode(ref value));
+                Assert.Equal(2, value);
+                server.Wait();
+            }
+            finally { listener.Stop(); }
+        }
     }
 }

@@ -221,8 +221,8 @@ namespace Cloning_Mac
             {
                 if (Send_Com != null)
                 {
-                    // Shutdown throws on a socket that is not connected; the catch then skips the
-                    // assignment below, Send_Com stays set and the method returns false.
+                    // Shutdown throws on a socket that is not connected; the catch then closes it
+                    // and the method returns false.
                     Send_Com.Shutdown(SocketShutdown.Both);
                     Send_Com.Close();
                     Send_Com = null;
@@ -234,6 +234,8 @@ namespace Cloning_Mac
             catch (System.Exception ex)
             {
                 System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : {ex.Message.ToString()}");
+                Send_Com.Close();
+                Send_Com = null;
             }
 
             return bRet;

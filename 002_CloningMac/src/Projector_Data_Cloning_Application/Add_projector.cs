@@ -262,8 +262,10 @@ namespace Projector_Data_Cloning_Application
                     progressBar1.Value = (i + 1);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MsgBox.Show(this, ex.Message, "Projector Data Cloning Application", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
             }
             finally
             {
@@ -385,9 +387,9 @@ namespace Projector_Data_Cloning_Application
             E_IP1.Text = S_IPBox1.Text;
             if (S_IPBox1.Text.Length > 0)
             {
-                // KeyPress allows only digits and backspace, but pasted text is not filtered. In
-                // that case int.Parse can throw.
-                if (int.Parse(S_IPBox1.Text) > 255)
+                // KeyPress allows only digits and backspace, but pasted text is not filtered; text
+                // that is no number is left for IP_Check to refuse at Start.
+                if (int.TryParse(S_IPBox1.Text, out int octet) && octet > 255)
                 {
                     S_IPBox1.Text = "255";
                 }
@@ -406,7 +408,7 @@ namespace Projector_Data_Cloning_Application
             E_IP2.Text = S_IPBox2.Text;
             if (S_IPBox2.Text.Length > 0)
             {
-                if (int.Parse(S_IPBox2.Text) > 255)
+                if (int.TryParse(S_IPBox2.Text, out int octet) && octet > 255)
                 {
                     S_IPBox2.Text = "255";
                 }
@@ -423,7 +425,7 @@ namespace Projector_Data_Cloning_Application
             E_IP3.Text = S_IPBox3.Text;
             if (S_IPBox3.Text.Length > 0)
             {
-                if (int.Parse(S_IPBox3.Text) > 255)
+                if (int.TryParse(S_IPBox3.Text, out int octet) && octet > 255)
                 {
                     S_IPBox3.Text = "255";
                 }
@@ -440,7 +442,7 @@ namespace Projector_Data_Cloning_Application
             if (S_IPBox4.Text.Length > 0)
             {
                 // The last octet is capped at 254, one lower than the other octets.
-                if (int.Parse(S_IPBox4.Text) > 254)
+                if (int.TryParse(S_IPBox4.Text, out int octet) && octet > 254)
                 {
                     S_IPBox4.Text = "254";
                 }
@@ -456,7 +458,7 @@ namespace Projector_Data_Cloning_Application
         {
             if (E_IP.Text.Length > 0)
             {
-                if (int.Parse(E_IP.Text) > 254)
+                if (int.TryParse(E_IP.Text, out int octet) && octet > 254)
                 {
                     E_IP.Text = "254";
                 }

@@ -73,10 +73,14 @@ namespace Projector_Data_Cloning_Application
             IntPtr thredId = WinAPI.GetCurrentThreadId();
 
             //set hook
-            this.m_hHook = WinAPI.SetWindowsHookEx(WinAPI.WH_CBT, new WinAPI.HOOKPROC(HookProc), hwnd, thredId);
+            WinAPI.HOOKPROC hookProc = new WinAPI.HOOKPROC(HookProc);
+            this.m_hHook = WinAPI.SetWindowsHookEx(WinAPI.WH_CBT, hookProc, hwnd, thredId);
 
             //Displays a message box in the specified style.
             var result = MessageBox.Show(this.m_ownerWindow, messageBoxText, caption, button, icon);
+
+            //The hook procedure must not be collected while the hook can call it.
+            GC.KeepAlive(hookProc);
 
             return result;
         }
@@ -260,13 +264,13 @@ namespace Projector_Data_Cloning_Application
                     // IP address comparison
                     // Conversion (High-order bytes of IPv4 and IPv6 are different, so zero at the beginning)
                     byte[] bx = System.Net.IPAddress.Parse(itemx.SubItems[_column].Text).GetAddressBytes().Reverse().ToList().ToArray();
-                    byte[] bx8 = new byte[8];
+                    byte[] bx8 = new byte[bx.Length + 1];
                     Array.Copy(bx, bx8, bx.Length);
-                    Int64 lx = BitConverter.ToInt64(bx8.ToArray(), 0);
+                    System.Numerics.BigInteger lx = new System.Numerics.BigInteger(bx8);
                     byte[] by = System.Net.IPAddress.Parse(itemy.SubItems[_column].Text).GetAddressBytes().Reverse().ToList().ToArray();
-                    byte[] by8 = new byte[8];
+                    byte[] by8 = new byte[by.Length + 1];
                     Array.Copy(by, by8, by.Length);
-                    Int64 ly = BitConverter.ToInt64(by8.ToArray(), 0);
+                    System.Numerics.BigInteger ly = new System.Numerics.BigInteger(by8);
                     result = lx.CompareTo(ly);
                     break;
                 case ComparerMode.Check:

@@ -1137,6 +1137,9 @@ namespace Projector_Data_Cloning_Application
                     }
                 }
             }
+            catch (Exception)
+            {
+            }
             finally
             {
                 try
@@ -1184,14 +1187,12 @@ namespace Projector_Data_Cloning_Application
                 {
                     string path = openFileDialog1.FileName;
                     string dataPath = DL_File_Path + @"\pj_data.zip";
-                    // The temporary pj_data.zip is replaced even when identification fails.
-                    // Write_Text is then set to the path, which overwrites the "None" set just
-                    // above.
                     if (!Identification.Model_Identification_Processing(path))
                     {
                         MsgBox.Show(this, "Selected file is incorrect.", "Projector Data Cloning Application", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         this.Write_Text.Text = "None";
                         this.lbModelName.Text = "None";
+                        return;
                     }
                     else
                     {
@@ -1337,8 +1338,9 @@ namespace Projector_Data_Cloning_Application
                     Read_Text.Text = System.IO.Path.GetDirectoryName(sfd.FileName);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MsgBox.Show(this, ex.Message, "Projector Data Cloning Application", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
@@ -1427,6 +1429,11 @@ namespace Projector_Data_Cloning_Application
                 //Model判別テーブルクローズ
                 auto_Table.Close();
 
+                // The workers are stopped before the unlocks and temporary files are cleared and
+                // before the UDP client is closed; they and the receive callback use Invoke on
+                // this form.
+                PolingStop();
+
                 // 認証状態ファイルの削除
                 ClearAuthenticatedFile();
 
@@ -1436,10 +1443,6 @@ namespace Projector_Data_Cloning_Application
                 {
                     discoverySendPacketTimer.Stop();
                 }
-
-                // The workers are stopped before the UDP client is closed; they and the receive
-                // callback use Invoke on this form.
-                PolingStop();
 
                 if (udpClient != null)
                 {
@@ -4275,11 +4278,9 @@ namespace Projector_Data_Cloning_Application
             }
             finally
             {
-                // This path has no separator between the temp folder and the file name, so it
-                // names a different file from the one identified above.
-                if (File.Exists(path + "pj_data.zip"))
+                if (File.Exists(path + "/pj_data.zip"))
                 {
-                    File.Delete(path + "pj_data.zip");
+                    File.Delete(path + "/pj_data.zip");
                 }
             }
         }

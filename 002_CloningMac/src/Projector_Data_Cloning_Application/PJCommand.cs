@@ -12,6 +12,9 @@ namespace Projector_Data_Cloning_Application {
         private ManualResetEvent connTimeout = new ManualResetEvent(false);
         public Socket Send_Com;
         private string destIPAddress;
+        // The receive of a command whose reply did not come within 5 s. The next command first
+        // waits for it, so that late reply is not read as its own.
+        private Task pendingReceive;
         /// <summary>
         /// Control port used by default; the Telnet branch below would switch it to 23.
         /// </summary>
@@ -156,6 +159,8 @@ namespace Projector_Data_Cloning_Application {
                 ret = true;
             } catch( Exception ex ) {
                 string message = $"PJComクラス {destIPAddress} : {ex.Message.ToString()}";
+                Send_Com.Close();
+                Send_Com = null;
             }
 
             return ret;
@@ -172,6 +177,10 @@ namespace Projector_Data_Cloning_Application {
             if( Send_Com == null ) {
                 return ret;
             }
+            if( pendingReceive != null && !pendingReceive.Wait( 5000 ) ) {
+                return ret;
+            }
+            pendingReceive = null;
 
             byte[] buf = new byte[13];
             string[] s = new string[13];
@@ -190,7 +199,8 @@ namespace Projector_Data_Cloning_Application {
 
                         try {
                             // Receive runs in a task waited on for five seconds; on timeout the
-                            // method returns false, but the task keeps blocking on the socket.
+                            // method returns false, and the task, still blocking on the socket,
+                            // takes the late reply before the next command is sent.
                             var t = Task.Factory.StartNew(() => {
                                 try {
                                     len = Send_Com.Receive(rcv);
@@ -203,6 +213,7 @@ namespace Projector_Data_Cloning_Application {
                                 t.Dispose();
                             } else {
                                 string debug2 = $"PJComクラス {destIPAddress} : TimeOut(Get)";
+                                pendingReceive = t;
                                 return false;
                             }
                         } catch( SocketException e ) {
@@ -253,6 +264,10 @@ namespace Projector_Data_Cloning_Application {
             if( Send_Com == null ) {
                 return ret;
             }
+            if( pendingReceive != null && !pendingReceive.Wait( 5000 ) ) {
+                return ret;
+            }
+            pendingReceive = null;
 
             byte[] buf = new byte[13];
             HTCPJCMD_GetCommand(PJDraviriaAction.Set, Command, Value, buf, 13);
@@ -277,6 +292,7 @@ namespace Projector_Data_Cloning_Application {
                                 t.Dispose();
                             } else {
                                 string debug2 = $"PJComクラス {destIPAddress} : TimeOut(Set)";
+                                pendingReceive = t;
                                 return false;
                             }
                         } catch( SocketException e ) {
@@ -315,6 +331,10 @@ namespace Projector_Data_Cloning_Application {
             if( Send_Com == null ) {
                 return ret;
             }
+            if( pendingReceive != null && !pendingReceive.Wait( 5000 ) ) {
+                return ret;
+            }
+            pendingReceive = null;
 
             byte[] buf = new byte[13];
             HTCPJCMD_GetCommand(PJDraviriaAction.Exe, Command, 0, buf, 13);
@@ -339,6 +359,7 @@ namespace Projector_Data_Cloning_Application {
                                 t.Dispose();
                             } else {
                                 string debug2 = $"PJComクラス {destIPAddress} : TimeOut(Exe)";
+                                pendingReceive = t;
                                 return false;
                             }
                         } catch( SocketException e ) {

@@ -60,7 +60,7 @@ namespace Projector_Data_Cloning_Application
                             PassByte[iCount] = (byte)Convert.ToInt32(item);
                             iCount++;
                         }
-                        xml_Pass = Encoding.UTF8.GetString(PassByte);
+                        xml_Pass = Encoding.UTF8.GetString(PassByte, 0, iCount);
                     }
                     else
                     {
@@ -86,7 +86,7 @@ namespace Projector_Data_Cloning_Application
                             PassByte[iCount] = (byte)Convert.ToInt32(item);
                             iCount++;
                         }
-                        xml_Hint = Encoding.UTF8.GetString(PassByte);
+                        xml_Hint = Encoding.UTF8.GetString(PassByte, 0, iCount);
                     }
                     else
                     {

@@ -88,6 +88,7 @@ namespace Projector_Data_Cloning_Application
             {
                 this.DialogResult = DialogResult.Cancel; // Specify the return value here
             }
+            timeoutTimer.Dispose();
         }
         // At the time of authentication OK
         private async void btnOK_Click(object sender, EventArgs e)

@@ -84,6 +84,7 @@ namespace Projector_Data_Cloning_Application {
             if( bOK == false && bCancel == false ) {
                 DialogResult = DialogResult.Cancel;
             }
+            timeoutTimer.Dispose();
         }
 
         private async void buttonOK_Click( object sender, EventArgs e ) {

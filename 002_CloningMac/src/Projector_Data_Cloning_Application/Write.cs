@@ -66,7 +66,7 @@ namespace Projector_Data_Cloning_Application
         /// The order is fixed: log in with FTP_On, upload the file, log off, then tell the device
         /// to start writing and poll for the write state. The write command comes after FTP_Off, so
         /// the upload is finished before the device reads it. The first failing step stops the
-        /// rest. Socket cleanup is left to Write_Load.
+        /// rest; a failed upload still logs off. Socket cleanup is left to Write_Load.
         /// </summary>
         private bool Cloning_Write()
         {
@@ -81,6 +81,7 @@ namespace Projector_Data_Cloning_Application
             //FTP処理(データ書込み処理を送信)
             if (!FTP.FTP_Data_Put())
             {
+                FTP.FTP_Off();
                 return ret;
             }
 

@@ -41,9 +41,11 @@ namespace Projector_Data_Cloning_Application.Model_Identification
 
 
             Byte[] data = FiletoByte(ZipFile);
-            // A read failure or an oversized file gives null. The fields are left as they are
-            // here, not reset.
             if (data == null) {
+                x1005 = -1;
+                x1006 = -1;
+                x1007 = -1;
+                FileModelName = "";
                 return ret;
             }
 
@@ -177,6 +179,11 @@ namespace Projector_Data_Cloning_Application.Model_Identification
             Byte[] bit = new Byte[r];
             Byte[] bit2 = new Byte[r];
             Byte[] bit3 = new Byte[r];
+            // A comment that is not a package can place the identifiers outside the data.
+            if (y + s + r > data.Length || y + 61 + r > data.Length)
+            {
+                return ret;
+            }
             for (int p = 0; p < r; p++)
             {
                 bit[p] = data[y + s + p];
@@ -192,12 +199,22 @@ namespace Projector_Data_Cloning_Application.Model_Identification
             x1007 = BitConverter.ToInt32(new Byte[] { bit3[5], bit3[4], 0x00, 0x00 }, 0);
 
 
+            if (y + (7 + z7) >= data.Length)
+            {
+                return ret;
+            }
             byte jichicd = data[y + (7 + z7)];
             byte key1 = Convert.ToByte(z6);
             // The name length is the first name byte XORed with z6, so it lies between 0 and 255.
             int key2 = Convert.ToInt32(Convert.ToByte(jichicd ^ key1));
             
             
+            // The masked name and its masks must both lie inside the data; the masks end with the
+            // 96-byte comment, so a length above 29 is not a package.
+            if (y + (7 + z7) + key2 > data.Length || y + 67 + key2 > data.Length)
+            {
+                return ret;
+            }
             Byte[] Modelbuff = new Byte[key2];
             Byte[] Modelbuff2 = new Byte[key2];
             Byte[] Modelbuff3 = new Byte[key2];
