@@ -29,6 +29,8 @@ namespace Model_Identification
         //文字列  string ModelName
         //        string ModelID //Machine id + OEM Id + PJ Id
         private List<ModelTableItem> ModelTableArray = new List<ModelTableItem>();
+        // Set when the stored table could not be read; Close then leaves the stored zip as it is.
+        private bool Table_Unreadable = false;
         public Model_Auto_Table(string path)
         {
             File_Path = path;
@@ -55,10 +57,14 @@ namespace Model_Identification
         }
         /// <summary>
         /// The folder with the XML is removed only if zipping succeeds; otherwise it stays for the
-        /// next attempt.
+        /// next attempt. A stored table that Init could not read is not replaced.
         /// </summary>
         public void Close()
         {
+            if (Table_Unreadable)
+            {
+                return;
+            }
             CreatePasswordFile2();
             if (ZipFileCreation())
             {
@@ -74,8 +80,7 @@ namespace Model_Identification
             }
         }
         /// <summary>
-        /// Any extraction error is swallowed. Read_File2 then finds no XML and leaves the table
-        /// unchanged.
+        /// An extraction error marks the stored table unreadable, so that Close keeps it.
         /// </summary>
         private void File_Open()
         {
@@ -93,7 +98,7 @@ namespace Model_Identification
             }
             catch (Exception ex)
             {
-
+                Table_Unreadable = true;
             }
         }
         /// <summary>
@@ -140,7 +145,8 @@ namespace Model_Identification
         }
         /// <summary>
         /// Reads the versioned layout. Files with a Version that is missing, non-numeric, zero or
-        /// below Table_Version are ignored. Any missing element throws, and the throw is swallowed.
+        /// below Table_Version are ignored. Any missing element throws, and the table is then marked
+        /// unreadable.
         /// </summary>
         private void Read_File2()
         {
@@ -195,12 +201,11 @@ namespace Model_Identification
             }
             catch (Exception ex)
             {
-
+                Table_Unreadable = true;
             }
         }
         /// <summary>
-        /// Writes the older Name/ID layout that Read_File reads. Values are written as they are,
-        /// without XML escaping.
+        /// Writes the older Name/ID layout that Read_File reads. Names are XML-escaped.
         /// </summary>
         public void CreatePasswordFile()
         {
@@ -217,7 +222,7 @@ namespace Model_Identification
                     File.AppendAllText(tablefile_path, "<Name>\r\n");
                     foreach (ModelTableItem item in ModelTableArray)
                     {
-                        File.AppendAllText(tablefile_path, $"<item>{ item.ModelName }</item>\r\n");
+                        File.AppendAllText(tablefile_path, $"<item>{ System.Security.SecurityElement.Escape(item.ModelName) }</item>\r\n");
                     }
                     File.AppendAllText(tablefile_path, "</Name>\r\n");
                     File.AppendAllText(tablefile_path, "<ID>\r\n");
@@ -259,7 +264,7 @@ namespace Model_Identification
                     {
                         File.AppendAllText(tablefile_path, "<Projector>\r\n");
                         File.AppendAllText(tablefile_path, "<PJInfo>\r\n");
-                        File.AppendAllText(tablefile_path, $"<ModelName>{ ModelTableArray[i].ModelName }</ModelName>\r\n");
+                        File.AppendAllText(tablefile_path, $"<ModelName>{ System.Security.SecurityElement.Escape(ModelTableArray[i].ModelName) }</ModelName>\r\n");
                         File.AppendAllText(tablefile_path, $"<Model1005>{ ModelTableArray[i].ModelID.Substring(0, 4) }</Model1005>\r\n");
                         File.AppendAllText(tablefile_path, $"<Model1006>{ ModelTableArray[i].ModelID.Substring(4, 4) }</Model1006>\r\n");
                         File.AppendAllText(tablefile_path, $"<Model1007>{ ModelTableArray[i].ModelID.Substring(8, 4) }</Model1007>\r\n");
