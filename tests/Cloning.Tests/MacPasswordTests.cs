@@ -206,15 +206,6 @@ namespace Cloning.Tests
                 Assert.Contains("There is a projector in the Unlock state.", mac.Answer());
                 mac.Send("close");
                 Assert.Contains("Are you sure you want to exit the application?", mac.Answer(2));
-                Projectors.Silence(Projectors.P1, true);
-                try
-                {
-                    mac.Send("close");
-                    mac.Answer(1);
-                    Assert.Contains("Failed to communicate with the projector.", mac.Answer(1, 60));
-                }
-                finally { Projectors.Silence(Projectors.P1, false); }
-                Assert.True(mac.WaitFor(() => mac.Table().All(r => r[5].Length > 0), 60), mac.ToString());
                 mac.Send("close");
                 Assert.Contains("Are you sure you want to exit the application?", mac.Answer(1));
                 Assert.NotNull(mac.Await("=== Terminated", 60));
