@@ -242,6 +242,16 @@ namespace Cloning_Mac
         }
 
 
+        // Waits up to 5 s for the receive of a timed-out command to take its late reply; false while
+        // it still waits, so no command is sent whose reply that receive would take.
+        private bool PendingReplyTaken()
+        {
+            if (pendingReceive != null && !pendingReceive.Wait(5000))
+                return false;
+            pendingReceive = null;
+            return true;
+        }
+
         /// <summary>
         /// コマンド取得処理
         /// </summary>
@@ -259,9 +269,8 @@ namespace Cloning_Mac
             if (Send_Com == null)
                 return bRet;
 
-            if (pendingReceive != null && !pendingReceive.Wait(5000))
+            if (!PendingReplyTaken())
                 return bRet;
-            pendingReceive = null;
 
             // Every request is exactly 13 bytes; a partial Send is treated as failure with bRet
             // still false.
@@ -396,9 +405,8 @@ namespace Cloning_Mac
             if (Send_Com == null)
                 return bRet;
 
-            if (pendingReceive != null && !pendingReceive.Wait(5000))
+            if (!PendingReplyTaken())
                 return bRet;
-            pendingReceive = null;
 
             byte[] packet = new byte[13];
 
@@ -502,9 +510,8 @@ namespace Cloning_Mac
             if (Send_Com == null)
                 return bRet;
 
-            if (pendingReceive != null && !pendingReceive.Wait(5000))
+            if (!PendingReplyTaken())
                 return bRet;
-            pendingReceive = null;
 
             byte[] packet = new byte[13];
 

@@ -166,6 +166,16 @@ namespace Projector_Data_Cloning_Application {
             return ret;
         }//public void Close_Socket()
 
+        // Waits up to 5 s for the receive of a timed-out command to take its late reply; false while
+        // it still waits, so no command is sent whose reply that receive would take.
+        private bool PendingReplyTaken() {
+            if( pendingReceive != null && !pendingReceive.Wait( 5000 ) ) {
+                return false;
+            }
+            pendingReceive = null;
+            return true;
+        }
+
         //GET
         public bool Command_Get( int Command, ref ushort Value ) {
             // Every command is a 13-byte frame built by the native library; a send that writes
@@ -177,10 +187,9 @@ namespace Projector_Data_Cloning_Application {
             if( Send_Com == null ) {
                 return ret;
             }
-            if( pendingReceive != null && !pendingReceive.Wait( 5000 ) ) {
+            if( !PendingReplyTaken() ) {
                 return ret;
             }
-            pendingReceive = null;
 
             byte[] buf = new byte[13];
             string[] s = new string[13];
@@ -264,10 +273,9 @@ namespace Projector_Data_Cloning_Application {
             if( Send_Com == null ) {
                 return ret;
             }
-            if( pendingReceive != null && !pendingReceive.Wait( 5000 ) ) {
+            if( !PendingReplyTaken() ) {
                 return ret;
             }
-            pendingReceive = null;
 
             byte[] buf = new byte[13];
             HTCPJCMD_GetCommand(PJDraviriaAction.Set, Command, Value, buf, 13);
@@ -331,10 +339,9 @@ namespace Projector_Data_Cloning_Application {
             if( Send_Com == null ) {
                 return ret;
             }
-            if( pendingReceive != null && !pendingReceive.Wait( 5000 ) ) {
+            if( !PendingReplyTaken() ) {
                 return ret;
             }
-            pendingReceive = null;
 
             byte[] buf = new byte[13];
             HTCPJCMD_GetCommand(PJDraviriaAction.Exe, Command, 0, buf, 13);
