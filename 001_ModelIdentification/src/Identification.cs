@@ -141,19 +141,14 @@ namespace Model_Identification
             {
                 return Result;
             }
-            byte signa1 = data[ptr];
-            byte signa2 = data[ptr + 1];
-            byte signa3 = data[ptr + 2];
-            byte signa4 = data[ptr + 3];
-            //FileNameLength
-            int FileNameLength = data[ptr + 4];
-            int SizeofExtra = data[ptr + 5];
-            int FileComment = data[ptr + 6];
+            int IDOffset = data[ptr + 4];
+            int NameLengthKey = data[ptr + 5];
+            int NameOffset = data[ptr + 6];
 
             int proSize = 6;
-            // The six encoded ID bytes start after the 7 header bytes plus the length in byte 4.
+            // The six encoded ID bytes start after the 7 header bytes plus the offset in byte 4.
             // Their XOR key always sits at comment offset 0x3D.
-            int EncryptPos = 7 + FileNameLength;
+            int EncryptPos = 7 + IDOffset;
             byte[] EncryptData = new Byte[proSize];
             byte[] KeyData = new Byte[proSize];
             byte[] Final_result_Data = new Byte[proSize];
@@ -176,19 +171,18 @@ namespace Model_Identification
             Code1007 = BitConverter.ToInt32(new byte[] { Final_result_Data[5], Final_result_Data[4], 0x00, 0x00 }, 0);
 
             //file_name
-            if (!IsInRange(data, ptr + (7 + FileComment), 1))
+            if (!IsInRange(data, ptr + (7 + NameOffset), 1))
             {
                 return Result;
             }
             // The name length is this byte XOR byte 5. The name bytes start at 7 plus byte 6 and
             // use the key after the six ID key bytes, at 0x43.
-            byte FileTypeNameProList = data[ptr + (7 + FileComment)];
-            byte FileTypeName = Convert.ToByte(SizeofExtra);
-            int FileTypeNameLength = Convert.ToInt32(Convert.ToByte(FileTypeNameProList ^ FileTypeName));
+            byte FileTypeNameProList = data[ptr + (7 + NameOffset)];
+            int FileTypeNameLength = FileTypeNameProList ^ NameLengthKey;
             // Both the encoded name run and the key run must fit in the buffer, or the method
             // fails without changing FileModelName.
-            if (!IsInRange(data, ptr + (7 + FileComment), FileTypeNameLength)
-                || !IsInRange(data, ptr + (0x3D + 6), FileTypeNameLength))
+            if (!IsInRange(data, ptr + (7 + NameOffset), FileTypeNameLength)
+                || !IsInRange(data, ptr + (0x3D + proSize), FileTypeNameLength))
             {
                 return Result;
             }
@@ -199,8 +193,8 @@ namespace Model_Identification
 
             for (int i = 0; i < FileTypeNameLength; i++)
             {
-                FileTypeNameProName[i] = data[ptr + (7 + FileComment) + i];
-                FileTypeNameProKey[i] = data[ptr + (0x3D + 6) + i];
+                FileTypeNameProName[i] = data[ptr + (7 + NameOffset) + i];
+                FileTypeNameProKey[i] = data[ptr + (0x3D + proSize) + i];
                 FileTypeNameResult[i] = Convert.ToByte(FileTypeNameProName[i] ^ FileTypeNameProKey[i]);
             }
             // Bytes outside ASCII decode as '?'.
