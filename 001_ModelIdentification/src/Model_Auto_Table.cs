@@ -65,7 +65,7 @@ namespace Model_Identification
             {
                 return;
             }
-            CreatePasswordFile2();
+            CreateTableFile2();
             if (ZipFileCreation())
             {
                 //OK
@@ -207,7 +207,7 @@ namespace Model_Identification
         /// <summary>
         /// Writes the older Name/ID layout that Read_File reads. Names are XML-escaped.
         /// </summary>
-        public void CreatePasswordFile()
+        public void CreateTableFile()
         {
             try
             {
@@ -245,7 +245,7 @@ namespace Model_Identification
         /// a shorter one throws at Substring, which leaves the file cut off after the entries
         /// before it.
         /// </summary>
-        public void CreatePasswordFile2()
+        public void CreateTableFile2()
         {
             try
             {
@@ -257,9 +257,7 @@ namespace Model_Identification
                 if (File.Exists(tablefile_path))
                 {
                     File.AppendAllText(tablefile_path, "<Table>\r\n");
-                    // This must stay at or above Table_Version, or Read_File2 will reject the file
-                    // it wrote.
-                    File.AppendAllText(tablefile_path, "<Version>1.0</Version>\r\n");
+                    File.AppendAllText(tablefile_path, $"<Version>{Table_Version}</Version>\r\n");
                     for(int i = 0; i < ModelTableArray.Count; i ++)
                     {
                         File.AppendAllText(tablefile_path, "<Projector>\r\n");
@@ -289,21 +287,20 @@ namespace Model_Identification
             //Cloning_Application_Tableを圧縮する
             string SaveFile = $"{File_Path}{Model_Name_TableZip}";
             string FolderPath = $"{File_Path}{Model_Name_TableFolder}";
-            string SaveFilePath = $"{File_Path}{Model_Name_TableFolder}{Model_Name_TableFile}";
-            Boolean EncryptToggle = false;
-            if (!File.Exists($"{FolderPath}"))
+            Boolean Recurse = false;
+            if (!File.Exists(FolderPath))
             {
-                Directory.CreateDirectory($"{FolderPath}");
+                Directory.CreateDirectory(FolderPath);
             }
             //xmlがない場合は、新しく作る
             if (!File.Exists($"{FolderPath}{Model_Name_TableFile}"))
             {
                 // Nothing else is in the folder, so the zip contains just the XML.
-                CreatePasswordFile2();
+                CreateTableFile2();
             }
-            if (File.Exists($"{SaveFile}"))
+            if (File.Exists(SaveFile))
             {
-                File.Delete($"{SaveFile}");
+                File.Delete(SaveFile);
             }
             try
             {
@@ -311,9 +308,8 @@ namespace Model_Identification
                 fz.Password = "<ZIP_PASSWORD>";
                 fz.CreateEmptyDirectories = false;
                 fz.UseZip64 = UseZip64.Dynamic;
-                // The boolean is the recurse flag, so subfolders are left out. The two nulls mean
-                // no file or directory filter.
-                fz.CreateZip(SaveFile, FolderPath, EncryptToggle, null, null);
+                // Subfolders are left out. The two nulls mean no file or directory filter.
+                fz.CreateZip(SaveFile, FolderPath, Recurse, null, null);
             }
             catch (System.Exception ex)
             {
