@@ -277,12 +277,12 @@ namespace Model_Identification
         public static string Model_Name_Unknown = "Unknown";
         public static string Unknown_model_Message = "Unknown models can not be processed.";
 
-        public static string Stastu_Reading = "Reading...";
-        public static string Stastu_Read_Completed = "Read:Completed";
-        public static string Stastu_Read_Error = "Read:Error";
-        public static string Stastu_Write_Completed = "Write:Completed";
-        public static string Stastu_Write_Error = "Write:Error";
-        public static string Lock_Stastu_Write_Error = "Prohibited";
+        public static string Status_Reading = "Reading...";
+        public static string Status_Read_Completed = "Read:Completed";
+        public static string Status_Read_Error = "Read:Error";
+        public static string Status_Write_Completed = "Write:Completed";
+        public static string Status_Write_Error = "Write:Error";
+        public static string Lock_Status_Write_Error = "Prohibited";
     }
     public static class Model_Name
     {

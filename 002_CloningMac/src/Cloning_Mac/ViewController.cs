@@ -496,7 +496,7 @@ namespace Cloning_Mac
                                                     if (ProjectorList[j].Connection == 0)
                                                     {
                                                         string str = GetSubItemData(k, (int)List_Items.LIST_ITEM_STATUS);
-                                                        if (!(str.Equals(Stastu_Write_Completed)))
+                                                        if (!(str.Equals(Status_Write_Completed)))
                                                         {
                                                             SetSubItemData(k, (int)List_Items.LIST_ITEM_PJNAME, "");
                                                             SetSubItemData(k, (int)List_Items.LIST_ITEM_MODELNAME, Model_Name_Unknown);
@@ -2498,7 +2498,7 @@ namespace Cloning_Mac
             {
                 if ((modelName.Equals("") || modelName.Equals(Model_Name_Unknown)))
                 {
-                    List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                    List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                     Check.Dispose();
                     MainWindowDelegate.Show("Read Data Folder not found.", "");
                     return false;
@@ -2506,7 +2506,7 @@ namespace Cloning_Mac
 
                 if (modelName.Equals("") || modelName.Equals(Model_Name_Unknown))
                 {
-                    List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                    List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                     return false;
                 }
                 var modelCheck = System.Threading.Tasks.Task.Run(() =>
@@ -2516,7 +2516,7 @@ namespace Cloning_Mac
                 if (!modelCheck.Result)
                 {
                     List_ModelNameUpdate(Target, Model_Name_Unknown);
-                    List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                    List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                     return false;
                 }
                 read = new Read();
@@ -2535,7 +2535,7 @@ namespace Cloning_Mac
                         string destinationPath = Path.GetFullPath(Read_Data_Folder.StringValue + "/" + filename);
                         if (!destinationPath.StartsWith(folderFullPath, StringComparison.Ordinal))
                         {
-                            List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                            List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                             Check.Dispose();
                             return false;
                         }
@@ -2546,14 +2546,14 @@ namespace Cloning_Mac
                         if (!Check.FileExists(Read_Data_Folder.StringValue))
                         {
                             MainWindowDelegate.Show("Read Data Folder not found.", "");
-                            List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                            List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                             Check.Dispose();
                             return false;
                         }
                         Check.Dispose();
                         if (!Identification.Model_Identification_Processing(CachesPath + "/pj_data.zip"))
                         {
-                            List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                            List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                             if (System.IO.File.Exists(destinationPath))
                             {
                                 System.IO.File.Delete(destinationPath);
@@ -2562,7 +2562,7 @@ namespace Cloning_Mac
                         }
                         else if (!Identification.FileModelName.Equals(modelName))
                         {
-                            List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                            List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                             if (System.IO.File.Exists(destinationPath))
                             {
                                 System.IO.File.Delete(destinationPath);
@@ -2575,20 +2575,20 @@ namespace Cloning_Mac
                 }
                 else
                 {
-                    List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                    List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                     return false;
                 }
 
             }
             catch (UnauthorizedAccessException ex)
             {
-                List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                 MainWindowDelegate.ShowModal("", ex.Message);
                 return false;
             }
             catch (Exception ex)
             {
-                List_StatusUpdate(Target, NSColor.Red, Stastu_Read_Error);
+                List_StatusUpdate(Target, NSColor.Red, Status_Read_Error);
                 return false;
             }
             finally
@@ -3399,7 +3399,7 @@ namespace Cloning_Mac
                                  {
                                      return write.CPUReboot(IP);
                                  });
-                                List_StatusUpdate(i, NSColor.Blue, Stastu_Write_Completed);
+                                List_StatusUpdate(i, NSColor.Blue, Status_Write_Completed);
                                 for (int j = 0; j < listAuthenticated.Count; j++)
                                 {
                                     if (listAuthenticated[j] == IP)

@@ -634,7 +634,7 @@ namespace Projector_Data_Cloning_Application
                                                 // text. This keeps a projector that is rebooting
                                                 // after a write from losing its name and model.
                                                 if ((ProjectorList[j].Connection != 0) ||
-                                                    Invoke(new delegate_GetSubItemData(GetSubItemData), new object[] { x, (int)Class.ProjectorList_Column.Status }).ToString().Equals(Model_Identification.Model_Enum.Stastu_Write_Completed))
+                                                    Invoke(new delegate_GetSubItemData(GetSubItemData), new object[] { x, (int)Class.ProjectorList_Column.Status }).ToString().Equals(Model_Identification.Model_Enum.Status_Write_Completed))
                                                 {
                                                     break;
                                                 }
