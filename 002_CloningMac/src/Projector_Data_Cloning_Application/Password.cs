@@ -14,15 +14,15 @@ namespace Projector_Data_Cloning_Application
 {
     class Password
     {
-        // variables of XaL file analysis
+        // variables of XML file analysis
         public string xml_Pass { get; set; }      // XML acquisition password
         public string xml_ErrCnt { get; set; }    // XML acquisition password authentication error frequency
         public string xml_Hint;                   // XML acquisition password hint
         public string xml_Pass_Count { get; set; }  // It means storage count in Password
         public string xml_Hint_Count;               // It means storage count in Hint
-        // XaL zip file name
+        // XML zip file name
         private const string Cloning_FileNameZip = "cloning_temporary.zip";
-        // XaL expansion file name
+        // XML expansion file name
         private const string Cloning_FileName = "cloning_temporary.xml";
 
         private string TempPath = Path.GetDirectoryName(Path.GetTempPath());
@@ -33,7 +33,7 @@ namespace Projector_Data_Cloning_Application
         public bool GetPasswordInfo()
         {
             bool result = false;
-            string strCloningFilePath;        // XaL expansion file full path
+            string strCloningFilePath;        // XML expansion file full path
 
             ZipFileExpansion();
 
