@@ -16,7 +16,7 @@ namespace Projector_Data_Cloning_Application
         private FTP_Client FTP = null;
         private String IPAddr = null;
         public Main _main = null;
-        public String 　WriteFilePath;
+        public String WriteFilePath;
 
         /// <summary>
         /// 実行ファイルのパスを取得する
@@ -271,10 +271,10 @@ namespace Projector_Data_Cloning_Application
                 File.Delete(xmlPath);
             }
             // 認証ファイル削除
-            String authefila = Path.GetDirectoryName(Path.GetTempPath()) + "\\" + "authenticated.txt";
-            if (File.Exists(authefila))
+            String authenticatedPath = Path.GetDirectoryName(Path.GetTempPath()) + "\\" + "authenticated.txt";
+            if (File.Exists(authenticatedPath))
             {
-                File.Delete(authefila);
+                File.Delete(authenticatedPath);
             }
 
 
