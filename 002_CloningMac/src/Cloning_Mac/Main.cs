@@ -276,7 +276,7 @@ namespace Cloning_Mac
             // still false.
             byte[] packet = new byte[13];
 
-            PJCmd.PJCMD_GetCommand(2, Command, 0, ref packet, 13);
+            PJCmd.PJCMD_GetCommand((int)PJCMD_Action.Get, Command, 0, ref packet, 13);
 
             try
             {
@@ -411,7 +411,7 @@ namespace Cloning_Mac
             byte[] packet = new byte[13];
 
             // A 13-byte packet is always sent; partial sends fail without reading a reply.
-            PJCmd.PJCMD_GetCommand(1, Command, Value, ref packet, 13);
+            PJCmd.PJCMD_GetCommand((int)PJCMD_Action.Set, Command, Value, ref packet, 13);
 
             try
             {
@@ -515,7 +515,7 @@ namespace Cloning_Mac
 
             byte[] packet = new byte[13];
 
-            PJCmd.PJCMD_GetCommand(6, Command, 0, ref packet, 13);
+            PJCmd.PJCMD_GetCommand((int)PJCMD_Action.Exe, Command, 0, ref packet, 13);
 
             try
             {
@@ -602,27 +602,27 @@ namespace Cloning_Mac
         /// </summary>
         public bool SetCloningTransferMode(ushort value)
         {
-            return Command_Set(0x2E00, ref value);
+            return Command_Set((int)E3WU_Cloning.Cloning_transfer_mode, ref value);
         }
 
         public bool GetCloningTransferMode(ref ushort value)
         {
-            return Command_Get(0x2E00, ref value);
+            return Command_Get((int)E3WU_Cloning.Cloning_transfer_mode, ref value);
         }
 
         public bool SetFtpMode(ushort value)
         {
-            return Command_Set(0x2A00, ref value);
+            return Command_Set((int)E3WU_Cloning.FTP_On_Off, ref value);
         }
 
         public bool GetFtpMode(ref ushort value)
         {
-            return Command_Get(0x2A00, ref value);
+            return Command_Get((int)E3WU_Cloning.FTP_On_Off, ref value);
         }
 
         public bool SetCloningDataRead(ushort value)
         {
-            return Command_Set(0x2E01, ref value);
+            return Command_Set((int)E3WU_Cloning.Cloning_Data_Read, ref value);
         }
 
         /// <summary>
@@ -630,12 +630,12 @@ namespace Cloning_Mac
         /// </summary>
         public bool GetCloningDataReadStatus(ref ushort value)
         {
-            return Command_Get(0x2E02, ref value);
+            return Command_Get((int)E3WU_Cloning.Cloning_Data_Read_State, ref value);
         }
 
         public bool SetCloningDataWrite(ushort value)
         {
-            return Command_Set(0x2E03, ref value);
+            return Command_Set((int)E3WU_Cloning.Cloning_Data_Write, ref value);
         }
 
         /// <summary>
@@ -643,46 +643,46 @@ namespace Cloning_Mac
         /// </summary>
         public bool GetCloningDataWriteStatus(ref ushort value)
         {
-            return Command_Get(0x2E04, ref value);
+            return Command_Get((int)E3WU_Cloning.Cloning_Data_Write_State, ref value);
         }
 
         public bool SetCloningPasswordRequest(ushort value)
         {
-            return Command_Set(0x2E05, ref value);
+            return Command_Set((int)E3WU_Cloning.Cloning_PassWord_Request, ref value);
         }
 
         public bool ExeCloningPasswordReset()
         {
-            return Command_Exe(0x2E06);
+            return Command_Exe((int)E3WU_Cloning.Cloning_PassWord_Reset);
         }
 
         public bool ExeMainCPUReboot()
         {
-            return Command_Exe(0x2E07);
+            return Command_Exe((int)E3WU_Cloning.Main_CPU_reboot);
         }
 
         public bool SetDebugMode(ushort value)
         {
-            return Command_Set(0x2E08, ref value);
+            return Command_Set((int)E3WU_Cloning.Debug_Mode, ref value);
         }
 
         public bool GetDebugMode(ref ushort value)
         {
-            return Command_Get(0x2E08, ref value);
+            return Command_Get((int)E3WU_Cloning.Debug_Mode, ref value);
         }
 
         public bool GetModelInfo_1005(ref ushort value)
         {
-            return Command_Get(0x1005, ref value);
+            return Command_Get((int)Projector.Model_Judge1005, ref value);
         }
         public bool GetModelInfo_1006(ref ushort value)
         {
-            return Command_Get(0x1006, ref value);
+            return Command_Get((int)Projector.Model_Judge1006, ref value);
         }
 
         public bool GetPower(ref ushort value)
         {
-            return Command_Get(0x6000, ref value);
+            return Command_Get((int)PJ_Main_Command.Power, ref value);
         }
     }
 }

@@ -328,18 +328,18 @@ namespace Cloning_Mac
 
             // The value read here is overwritten by the next query, so only its success is
             // checked.
-            if (!PJCommand.Command_Get(0x2E00, ref data)) { return Ret; }
-            if (!PJCommand.Command_Get(0x1005, ref data)) { return Ret; }
+            if (!PJCommand.Command_Get((int)E3WU_Cloning.Cloning_transfer_mode, ref data)) { return Ret; }
+            if (!PJCommand.Command_Get((int)Projector.Model_Judge1005, ref data)) { return Ret; }
             Command = Command + data;
             Model_ID = Model_ID + data.ToString("X4");
             data = 0;
 
-            if (!PJCommand.Command_Get(0x1006, ref data)) { return Ret; }
+            if (!PJCommand.Command_Get((int)Projector.Model_Judge1006, ref data)) { return Ret; }
             Command = Command + data;
             Model_ID = Model_ID + data.ToString("X4");
             data = 0;
 
-            if (!PJCommand.Command_Get(0x1007, ref data)) { return Ret; }
+            if (!PJCommand.Command_Get((int)Projector.Model_Judge1007, ref data)) { return Ret; }
             // A device whose third value fails the OEM check is treated as not found, even though
             // the first two values have already been appended.
             if (!ViewController.OEM_ID_Check(data)) { return Ret; }

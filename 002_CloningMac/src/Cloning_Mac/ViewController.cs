@@ -3518,13 +3518,13 @@ namespace Cloning_Mac
                 {
                     return check;
                 }
-                if (!PJCommand.Command_Get(0x1005, ref buf)) return check;
+                if (!PJCommand.Command_Get((int)Projector.Model_Judge1005, ref buf)) return check;
                 ModelID += buf.ToString("X4");
                 buf = 0;
-                if (!(PJCommand.Command_Get(0x1006, ref buf))) return check;
+                if (!(PJCommand.Command_Get((int)Projector.Model_Judge1006, ref buf))) return check;
                 ModelID += buf.ToString("X4");
                 buf = 0;
-                if (!PJCommand.Command_Get(0x1007, ref buf)) return check;
+                if (!PJCommand.Command_Get((int)Projector.Model_Judge1007, ref buf)) return check;
                 if (!OEM_ID_Check(buf)) return check;
                 ModelID += buf.ToString("X4");
                 if (!Identification.Model_Identification_Processing(Write_Data_File.StringValue))
@@ -3573,7 +3573,7 @@ namespace Cloning_Mac
                     return check;
                 }
 
-                if (!PJCommand.Command_Get(0x1007, ref buf)) return check;
+                if (!PJCommand.Command_Get((int)Projector.Model_Judge1007, ref buf)) return check;
                 if (!OEM_ID_Check(buf)) return check;
                 check = true;
             }

@@ -489,12 +489,12 @@ namespace Projector_Data_Cloning_Application
 
             // This value is read and then thrown away, because the next query writes over Wdata.
             // Only whether the query succeeds matters here.
-            if (!PJCommand.Command_Get(11776, ref Wdata))         //0x2E00
+            if (!PJCommand.Command_Get((int)E3WU_Cloning.Cloning_transfer_mode, ref Wdata))
             {
                 return false;
             }
 
-            if (!PJCommand.Command_Get(4101, ref Wdata))                   //0x1005
+            if (!PJCommand.Command_Get((int)Projector.Model_Judge1005, ref Wdata))
             {
                 return Connection;
             }
@@ -504,7 +504,7 @@ namespace Projector_Data_Cloning_Application
             Command += Wdata;
             Wdata = 0;
 
-            if (!PJCommand.Command_Get(4102, ref Wdata))                   //0x1006
+            if (!PJCommand.Command_Get((int)Projector.Model_Judge1006, ref Wdata))
             {
                 return Connection;
             }
@@ -512,7 +512,7 @@ namespace Projector_Data_Cloning_Application
             Model_ID += Wdata.ToString("X4");
             Wdata = 0;
 
-            if (!PJCommand.Command_Get(4103, ref Wdata))                   //0x1007
+            if (!PJCommand.Command_Get((int)Projector.Model_Judge1007, ref Wdata))
             {
                 return Connection;
             }

@@ -4003,21 +4003,21 @@ namespace Projector_Data_Cloning_Application
                 {
                     return ret;
                 }
-                if (PJCommand.Command_Get(4101, ref data) == false)
+                if (PJCommand.Command_Get((int)Projector.Model_Judge1005, ref data) == false)
                 {
                     return ret;
                 }
                 modelid += data.ToString("X4");
                 data = 0;
 
-                if (PJCommand.Command_Get(4102, ref data) == false)
+                if (PJCommand.Command_Get((int)Projector.Model_Judge1006, ref data) == false)
                 {
                     return ret;
                 }
                 modelid += data.ToString("X4");
                 data = 0;
 
-                if (PJCommand.Command_Get(4103, ref data) == false)
+                if (PJCommand.Command_Get((int)Projector.Model_Judge1007, ref data) == false)
                 {
                     return ret;
                 }
@@ -4080,12 +4080,12 @@ namespace Projector_Data_Cloning_Application
                 }
                 // The value read here is not kept; only the success of the call matters before the
                 // OEM check.
-                if (PJCommand.Command_Get(0x2E00, ref data) == false)
+                if (PJCommand.Command_Get((int)E3WU_Cloning.Cloning_transfer_mode, ref data) == false)
                 {
                     return ret;
                 }
 
-                if (PJCommand.Command_Get(4103, ref data) == false)
+                if (PJCommand.Command_Get((int)Projector.Model_Judge1007, ref data) == false)
                 {
                     return ret;
                 }

@@ -399,57 +399,57 @@ namespace Projector_Data_Cloning_Application {
         public bool SetCloningTransferMode( ushort value ) {
             // Each wrapper maps an operation to a fixed command code; read status and write status
             // have their own codes apart from the request codes.
-            return Command_Set( 0x2E00, value );
+            return Command_Set( (int)E3WU_Cloning.Cloning_transfer_mode, value );
         }
         public bool GetCloningTransferMode( ref ushort value ) {
-            return Command_Get( 0x2E00, ref value );
+            return Command_Get( (int)E3WU_Cloning.Cloning_transfer_mode, ref value );
         }
         public bool SetFtpMode( ushort value ) {
-            return Command_Set( 0x2A00, value );
+            return Command_Set( (int)E3WU_Cloning.FTP_On_Off, value );
         }
         public bool GetFtpMode( ref ushort value ) {
-            return Command_Get( 0x2A00, ref value );
+            return Command_Get( (int)E3WU_Cloning.FTP_On_Off, ref value );
         }
         public bool SetCloningDataRead( ushort value ) {
-            return Command_Set( 0x2E01, value );
+            return Command_Set( (int)E3WU_Cloning.Cloning_Data_Read, value );
         }
         public bool GetCloningDataReadStatus( ref ushort value ) {
-            return Command_Get( 0x2E02, ref value );
+            return Command_Get( (int)E3WU_Cloning.Cloning_Data_Read_State, ref value );
         }
         public bool SetCloningDataWrite( ushort value ) {
-            return Command_Set( 0x2E03, value );
+            return Command_Set( (int)E3WU_Cloning.Cloning_Data_Write, value );
         }
         public bool GetCloningDataWriteStatus( ref ushort value ) {
-            return Command_Get( 0x2E04, ref value );
+            return Command_Get( (int)E3WU_Cloning.Cloning_Data_Write_State, ref value );
         }
         public bool SetCloningPasswordRequest( ushort value ) {
-            return Command_Set( 0x2E05, value );
+            return Command_Set( (int)E3WU_Cloning.Cloning_PassWord_Request, value );
         }
         public bool ExeCloningPasswordReset() {
-            return Command_Exe( 0x2E06 );
+            return Command_Exe( (int)E3WU_Cloning.Cloning_PassWord_Reset );
         }
         public bool ExeMainCPUReboot() {
-            return Command_Exe( 0x2E07 );
+            return Command_Exe( (int)E3WU_Cloning.Main_CPU_reboot );
         }
         public bool SetDebugMode( ushort value ) {
-            return Command_Set( 0x2E08, value );
+            return Command_Set( (int)E3WU_Cloning.Debug_Mode, value );
         }
         public bool GetDebugMode( ref ushort value ) {
-            return Command_Get( 0x2E08, ref value );
+            return Command_Get( (int)E3WU_Cloning.Debug_Mode, ref value );
         }
         //===================================================================
         // for Get ModelInfo
         public bool GetModelInfo_1005( ref ushort value ) {
-            return Command_Get( 0x1005, ref value );
+            return Command_Get( (int)Projector.Model_Judge1005, ref value );
         }
         public bool GetModelInfo_1006( ref ushort value ) {
-            return Command_Get( 0x1006, ref value );
+            return Command_Get( (int)Projector.Model_Judge1006, ref value );
         }
         public bool GetModelInfo_1007( ref ushort value ) {
-            return Command_Get( 0x1007, ref value );
+            return Command_Get( (int)Projector.Model_Judge1007, ref value );
         }
         public bool GetPower( ref ushort value ) {
-            return Command_Get( 0x6000, ref value );
+            return Command_Get( (int)PJ_Main_Command.Power, ref value );
         }
     }//class PJCommand
 }
