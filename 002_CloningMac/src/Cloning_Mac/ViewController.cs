@@ -3063,16 +3063,16 @@ namespace Cloning_Mac
                                  {
                                      return write.TransferMode_OFF(IP);
                                  });
-                                string Str_tmp_1 = "Password is not set.";
-                                string Str_tmp_2 = "Do you want to set password?";
-                                string Str_tmp_3 = "Projector Name : " + dataSource.Products[i].PJName;
-                                string Str_tmp_4 = "Model Name / ID : " + dataSource.Products[i].ModelName;
-                                string Str_tmp_5 = "IP Address : " + dataSource.Products[i].IPAddress;
-                                string str_tmp_Message = Str_tmp_1 + "\n" + Str_tmp_2 + "\n\n" + Str_tmp_3 + "\n" + Str_tmp_4 + "\n" + Str_tmp_5;
+                                string title = "Password is not set.";
+                                string content = "Do you want to set password?";
+                                string Name = "Projector Name : " + dataSource.Products[i].PJName;
+                                string Model = "Model Name / ID : " + dataSource.Products[i].ModelName;
+                                string Address = "IP Address : " + dataSource.Products[i].IPAddress;
+                                string message = title + "\n" + content + "\n\n" + Name + "\n" + Model + "\n" + Address;
 
                                 var alert = new NSAlert();
                                 alert.AlertStyle = NSAlertStyle.Informational;
-                                alert.InformativeText = str_tmp_Message;
+                                alert.InformativeText = message;
                                 alert.MessageText = "Projector Data Cloning Application";
 
                                 alert.AddButton("Yes");

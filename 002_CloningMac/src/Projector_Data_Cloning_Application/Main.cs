@@ -277,10 +277,10 @@ namespace Projector_Data_Cloning_Application
         //---------------------------------------
         private void LoadSetting()
         {
-            RegistryKey key_mcd = null;
+            RegistryKey regKey = null;
             try
             {
-                key_mcd = Registry.CurrentUser.CreateSubKey("Software\\Norverix\\ProjectorDataCloningApplication");
+                regKey = Registry.CurrentUser.CreateSubKey("Software\\Norverix\\ProjectorDataCloningApplication");
             }
             catch (ArgumentNullException argNullEx) { }
             catch (System.Security.SecurityException secEx) { }
@@ -288,7 +288,7 @@ namespace Projector_Data_Cloning_Application
             catch (UnauthorizedAccessException UnAccEx) { }
             catch (IOException IOEx) { }
 
-            if (key_mcd == null)
+            if (regKey == null)
             {
                 this.Read_Text.Text = System.Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
                 this.Write_Text.Text = "None";
@@ -297,7 +297,7 @@ namespace Projector_Data_Cloning_Application
             }
             try
             {
-                string readdir = (string)key_mcd.GetValue("ReadDataFolderPath", System.Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
+                string readdir = (string)regKey.GetValue("ReadDataFolderPath", System.Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
                 if (Directory.Exists(readdir))
                 {
                     this.Read_Text.Text = readdir;
@@ -308,7 +308,7 @@ namespace Projector_Data_Cloning_Application
                 }
 
                 string path_write;
-                path_write = (string)key_mcd.GetValue("WriteFilePath", "");
+                path_write = (string)regKey.GetValue("WriteFilePath", "");
                 if (File.Exists(path_write))
                 {
                     this.Write_Text.Text = path_write;
@@ -332,7 +332,7 @@ namespace Projector_Data_Cloning_Application
 
                 // The Password Reset menu item is shown only when the registry value is exactly
                 // "1"; a missing value defaults to "0".
-                string enable = (string)key_mcd.GetValue("PasswordResetEnable", "0");
+                string enable = (string)regKey.GetValue("PasswordResetEnable", "0");
                 if (enable == "1")
                 {
                     this.toolStripSeparator1.Visible = true;  //PasswordResetの前の罫線表示
@@ -353,7 +353,7 @@ namespace Projector_Data_Cloning_Application
             {
                 // The key is closed in finally on the normal path and on the caught exceptions
                 // alike.
-                key_mcd.Close();
+                regKey.Close();
             }
         }
 
@@ -381,10 +381,10 @@ namespace Projector_Data_Cloning_Application
             {
                 str_write = "";
             }
-            RegistryKey key_mcd = null;
+            RegistryKey regKey = null;
             try
             {
-                key_mcd = Registry.CurrentUser.CreateSubKey("Software\\Norverix\\ProjectorDataCloningApplication");
+                regKey = Registry.CurrentUser.CreateSubKey("Software\\Norverix\\ProjectorDataCloningApplication");
             }
             catch (ArgumentNullException argNullEx) { }
             catch (System.Security.SecurityException secEx) { }
@@ -392,15 +392,15 @@ namespace Projector_Data_Cloning_Application
             catch (UnauthorizedAccessException UnAccEx) { }
             catch (IOException IOEx) { }
 
-            if (key_mcd == null) { return; }
+            if (regKey == null) { return; }
             try
             {
-                key_mcd.SetValue("ReadDataFolderPath", str);
-                key_mcd.SetValue("WriteFilePath", str_write);
+                regKey.SetValue("ReadDataFolderPath", str);
+                regKey.SetValue("WriteFilePath", str_write);
                 // Removing PasswordResetEnable on save means the menu item has to be enabled again
                 // in the registry for each run. DeleteValue throws ArgumentException when the
                 // value is absent, so the catch below comes first.
-                key_mcd.DeleteValue("PasswordResetEnable");
+                regKey.DeleteValue("PasswordResetEnable");
             }
             catch (ArgumentNullException argNullEx) { }
             catch (ArgumentException argEx) { }
@@ -408,7 +408,7 @@ namespace Projector_Data_Cloning_Application
             catch (UnauthorizedAccessException UnAccEx) { }
             catch (System.Security.SecurityException securityEx) { }
             catch (IOException IOEx) { }
-            key_mcd.Close();
+            regKey.Close();
         }
 
         //---------------------------------------
@@ -921,19 +921,19 @@ namespace Projector_Data_Cloning_Application
 
             if (color == Color.Black)
             {
-                // Column 4 is Status. When a row comes back online, its success and error texts
-                // get their blue and red colors again.
-                string str = listView1.Items[index].SubItems[4].Text;
+                // When a row comes back online, its Status success and error texts get their blue
+                // and red colors again.
+                string str = listView1.Items[index].SubItems[(int)Class.ProjectorList_Column.Status].Text;
                 if (str == "Read:Completed" || str == "Write:Completed" || 
                     str == "Unlock:Success" || str == "Lock:Success" || str == "Password:Success")
                 {
-                    listView1.Items[index].SubItems[4].ForeColor = Color.Blue;
+                    listView1.Items[index].SubItems[(int)Class.ProjectorList_Column.Status].ForeColor = Color.Blue;
                 }
 
                 if (str == "Read:Error" || str == "Write:Error" || str == "Unlock:Error" || 
                     str == "Lock:Error" || str == "Password:Error" || str == "Password setting:Error")
                 {
-                    listView1.Items[index].SubItems[4].ForeColor = Color.Red;
+                    listView1.Items[index].SubItems[(int)Class.ProjectorList_Column.Status].ForeColor = Color.Red;
                 }
             }
         }
@@ -1619,7 +1619,7 @@ namespace Projector_Data_Cloning_Application
         private void List_ModelNameUpdate(
             int target, string str)
         {
-            this.listView1.Items[target].SubItems[2].Text = str;
+            this.listView1.Items[target].SubItems[(int)Class.ProjectorList_Column.Model].Text = str;
         }
 
         //---------------------------------------
@@ -1628,8 +1628,8 @@ namespace Projector_Data_Cloning_Application
         private void List_StatusUpdate(
             int target, System.Drawing.Color color, string str)
         {
-            this.listView1.Items[target].SubItems[4].ForeColor = color;
-            this.listView1.Items[target].SubItems[4].Text = str;
+            this.listView1.Items[target].SubItems[(int)Class.ProjectorList_Column.Status].ForeColor = color;
+            this.listView1.Items[target].SubItems[(int)Class.ProjectorList_Column.Status].Text = str;
         }
 
         //---------------------------------------
@@ -1638,8 +1638,8 @@ namespace Projector_Data_Cloning_Application
         private void List_LockStatusUpdate(
             int target, Color color, string str)
         {
-            this.listView1.Items[target].SubItems[5].ForeColor = color;
-            this.listView1.Items[target].SubItems[5].Text = str;
+            this.listView1.Items[target].SubItems[(int)Class.ProjectorList_Column.Lock_Status].ForeColor = color;
+            this.listView1.Items[target].SubItems[(int)Class.ProjectorList_Column.Lock_Status].Text = str;
         }
 
         //---------------------------------------
@@ -2146,9 +2146,9 @@ namespace Projector_Data_Cloning_Application
                         String content = "Do you want to set password?";
                         String Name = "Projector Name" + " : " + listView1.Items[i].SubItems[(int)Class.ProjectorList_Column.Name].Text;
                         String Model = "Model Name" + " : " + listView1.Items[i].SubItems[(int)Class.ProjectorList_Column.Model].Text;
-                        String Adress = "IP Address" + " : " + listView1.Items[i].SubItems[(int)Class.ProjectorList_Column.IPAddress].Text;
+                        String Address = "IP Address" + " : " + listView1.Items[i].SubItems[(int)Class.ProjectorList_Column.IPAddress].Text;
 
-                        String mes = $"{title}\n{content}\n\n{Name}\n{Model}\n{Adress}";
+                        String mes = $"{title}\n{content}\n\n{Name}\n{Model}\n{Address}";
 
                         DialogResult dr = MsgBox.Show(this, mes, "Projector Data Cloning Application", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
@@ -3761,20 +3761,20 @@ namespace Projector_Data_Cloning_Application
 
         private void EditToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            RegistryKey key_mcd = null;
+            RegistryKey regKey = null;
             try
             {
-                key_mcd = Registry.CurrentUser.CreateSubKey("Software\\Norverix\\ProjectorDataCloningApplication");
+                regKey = Registry.CurrentUser.CreateSubKey("Software\\Norverix\\ProjectorDataCloningApplication");
             }
             catch (ArgumentNullException argNullEx) { }
             catch (System.Security.SecurityException secEx) { }
             catch (ObjectDisposedException ObjDispEx) { }
             catch (UnauthorizedAccessException UnAccEx) { }
             catch (IOException IOEx) { }
-            if (key_mcd == null) { return; }
+            if (regKey == null) { return; }
             try
             {
-                string enable = (string)key_mcd.GetValue("PasswordResetEnable", "0");
+                string enable = (string)regKey.GetValue("PasswordResetEnable", "0");
                 if (enable == "1")
                 {
                     this.toolStripSeparator1.Visible = true;  //PasswordResetの前の罫線表示
@@ -3793,7 +3793,7 @@ namespace Projector_Data_Cloning_Application
             catch (UnauthorizedAccessException unAccEx) { return; }
             finally
             {
-                key_mcd.Close();
+                regKey.Close();
             }
         }
 
