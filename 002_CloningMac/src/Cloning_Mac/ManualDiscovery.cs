@@ -32,7 +32,7 @@ namespace Cloning_Mac
         /// </summary>
         private bool Stopper = false;
         private PJCommand PJCommand;
-        public string IPAdrr { get; set; } = "";
+        public string IPAddr { get; set; } = "";
         public string ModelName { get; set; } = "";
         private int Command;
         private string Model_ID = "";
@@ -384,7 +384,7 @@ namespace Cloning_Mac
         //Search processing is started
         internal void IStartClick()
         {
-            // Subscribers read IPAdrr and ModelName after this call, so both must be set before it
+            // Subscribers read IPAddr and ModelName after this call, so both must be set before it
             // is raised.
             Start?.Invoke(this, EventArgs.Empty);
         }
@@ -453,13 +453,13 @@ namespace Cloning_Mac
                         return;
                     }
                     int Num_S4 = int.Parse(S4) + i;
-                    IPAdrr = S1 + "." + S2 + "." + S3 + "." + Num_S4.ToString();
-                    Status_Label.StringValue = "Checking... " + IPAdrr;
+                    IPAddr = S1 + "." + S2 + "." + S3 + "." + Num_S4.ToString();
+                    Status_Label.StringValue = "Checking... " + IPAddr;
 
                     //Parallel processing
                     await Task.Run(() =>
                     {
-                        if (Add_Discovery(IPAdrr)) { ListCheck = true; }
+                        if (Add_Discovery(IPAddr)) { ListCheck = true; }
                     });
 
                     // Checked again after the probe because a cancel may arrive while the await is
@@ -490,7 +490,7 @@ namespace Cloning_Mac
                                 //Text file model name parallel acquisition
                                 ModelName = await Task.Run(() =>
                                 {
-                                    return ViewController.Read_Setting_File(IPAdrr);
+                                    return ViewController.Read_Setting_File(IPAddr);
                                 });
                                 ViewController.auto_Table.Model_Table_Add(ModelName, Model_ID);
                             }

@@ -255,8 +255,8 @@ namespace Cloning_Mac
         private void DeleteTemporaryFile()
         {
             string filepath_PjData = $"{CachesPath}/pj_data.zip";
-            string filepath_ClonintTmp = $"{CachesPath}/cloning_temporary.zip";
-            string filepath_ClonintTmp_xml = $"{CachesPath}/cloning_temporary.xml";
+            string filepath_CloningTmp = $"{CachesPath}/cloning_temporary.zip";
+            string filepath_CloningTmp_xml = $"{CachesPath}/cloning_temporary.xml";
             string filepath_authenticated = $"{CachesPath}/authenticated.txt";
             string authenticatedPath = CachesPath + "/Cloning_Application";
 
@@ -265,14 +265,14 @@ namespace Cloning_Mac
                 System.IO.File.Delete(filepath_PjData);
             }
 
-            if (File.Exists(filepath_ClonintTmp))
+            if (File.Exists(filepath_CloningTmp))
             {
-                System.IO.File.Delete(filepath_ClonintTmp);
+                System.IO.File.Delete(filepath_CloningTmp);
             }
 
-            if (File.Exists(filepath_ClonintTmp_xml))
+            if (File.Exists(filepath_CloningTmp_xml))
             {
-                System.IO.File.Delete(filepath_ClonintTmp_xml);
+                System.IO.File.Delete(filepath_CloningTmp_xml);
             }
 
             if (File.Exists(filepath_authenticated))
@@ -1862,7 +1862,7 @@ namespace Cloning_Mac
                     discovery = segue.DestinationController as ManualDiscovery;
                     discovery.Presentor = this;
                     discovery.Start += (s, e) => {
-                        ManualDiscovery_Add(discovery.IPAdrr, discovery.ModelName);
+                        ManualDiscovery_Add(discovery.IPAddr, discovery.ModelName);
                     };
                     break;
                 case "SeguePassSet":

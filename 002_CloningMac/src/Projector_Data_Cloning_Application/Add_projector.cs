@@ -190,7 +190,7 @@ namespace Projector_Data_Cloning_Application
             progressBar1.Value = 0;
             try
             {
-                string Serch_Model_Name="";
+                string Search_Model_Name="";
                 ListCheck = false;
                 for (int i = 0; i < search; i++)
                 {
@@ -205,15 +205,15 @@ namespace Projector_Data_Cloning_Application
                     }
                     // S4 holds the start octet as set by IP_Check. Only the last octet steps. The
                     // first three stay as entered.
-                    Int32 serchIP4 = int.Parse(S4) + i;
-                    String IPAdrr = S1 + "." + S2 + "." + S3 + "." + serchIP4;
-                    Status_Label.Text = "Checking... " + IPAdrr;
+                    Int32 searchIP4 = int.Parse(S4) + i;
+                    String IPAddr = S1 + "." + S2 + "." + S3 + "." + searchIP4;
+                    Status_Label.Text = "Checking... " + IPAddr;
                     // The blocking socket probe runs off the UI thread so the form stays
                     // responsive. The lambda writes ListCheck and, through Discovery_Command, the
                     // Model_ID field. Both are read only after the await returns.
                     await Task.Run(() =>
                     {
-                        if (Add_Discovery(IPAdrr))
+                        if (Add_Discovery(IPAddr))
                         {
                             ListCheck = true;
                         }
@@ -230,30 +230,30 @@ namespace Projector_Data_Cloning_Application
                     }
                     if (ListCheck)
                     {
-                        Serch_Model_Name = Model_Check.Model_Check_string(Model_ID);
+                        Search_Model_Name = Model_Check.Model_Check_string(Model_ID);
                         // If the built-in table does not know the ID, the runtime table is tried
                         // next. Only when both miss is the setting file read from the unit, and
                         // the result is recorded so later units with the same ID skip that read.
-                        if (Serch_Model_Name.Equals(Model_Enum.Model_Name_Unknown))                   //既存テーブルにModel_IDが存在しないかを確認
+                        if (Search_Model_Name.Equals(Model_Enum.Model_Name_Unknown))                   //既存テーブルにModel_IDが存在しないかを確認
                         {
                             if (Main.auto_Table.Model_ID_Table_Check_bool(Model_ID))
                             {
-                                Serch_Model_Name = Main.auto_Table.Model_Table_Check_string(Model_ID);
+                                Search_Model_Name = Main.auto_Table.Model_Table_Check_string(Model_ID);
                             }
                             else
                             {
-                                Serch_Model_Name = await Task.Run(() =>
+                                Search_Model_Name = await Task.Run(() =>
                                 {
-                                    return Main.Read_Setting_File(IPAdrr);
+                                    return Main.Read_Setting_File(IPAddr);
                                 });
-                                Main.auto_Table.Model_Table_Add(Serch_Model_Name, Model_ID);
+                                Main.auto_Table.Model_Table_Add(Search_Model_Name, Model_ID);
                             }
                         }
                         // Units whose model stays unknown after every lookup are not added to the
                         // main list.
-                        if (!(Serch_Model_Name.Equals(Model_Enum.Model_Name_Unknown)))
+                        if (!(Search_Model_Name.Equals(Model_Enum.Model_Name_Unknown)))
                         {
-                            main.ManualDiscovery_Add(IPAdrr, Serch_Model_Name);
+                            main.ManualDiscovery_Add(IPAddr, Search_Model_Name);
 
                         }
                         // ListCheck is reset so the next address starts as not found.
