@@ -98,17 +98,17 @@ namespace Cloning_Mac.Model_Identification
         {
             bool b = false;
             bool stat = false;
-            int search_location = 0;
+            int pos = 0;
             foreach (var item in data)
             {
                 // This scans for the end-of-central-directory signature "PK\x05\x06". The first
                 // match wins, and the bound keeps all four compared bytes inside the array.
-                if (search_location + 3 < data.Length && data[search_location] == 0x50 && data[search_location + 1] == 0x4B && data[search_location + 2] == 0x05 && data[search_location + 3] == 0x06)
+                if (pos + 3 < data.Length && data[pos] == 0x50 && data[pos + 1] == 0x4B && data[pos + 2] == 0x05 && data[pos + 3] == 0x06)
                 {
                     stat = true;
                     break;
                 }
-                search_location++;
+                pos++;
             }
 
             if (stat == false)
@@ -117,79 +117,75 @@ namespace Cloning_Mac.Model_Identification
             }
             // The next 16 bytes after the 4-byte signature are fixed record fields, which puts
             // this on the 2-byte comment-length field.
-            long address = search_location + 4;
+            long ptr = pos + 4;
 
-            address += 16;
+            ptr += 16;
             // The two length bytes must add up to 0x60. A 96-byte comment, stored little-endian as
             // 0x60 0x00, satisfies this.
-            if (data[address] + data[address + 1] != 0x60)
+            if (data[ptr] + data[ptr + 1] != 0x60)
             {
                 return b;
             }
 
-            // From here on, address points at the first comment byte. Every offset below is
-            // relative to it.
-            address += 2;
-            byte pre_data_size = data[address + 0];
-            byte post_data_size = data[address + 1];
-            byte original_data_size = data[address + 2];
-            byte Pwd_data_size = data[address + 3];
-            int FileSum = data[address + 4];
-            int FileGroup = data[address + 5];
-            int Pwd = data[address + 6];
+            // From here on, ptr points at the first comment byte. Every offset below is relative to
+            // it.
+            ptr += 2;
+            int IDOffset = data[ptr + 4];
+            int NameLengthKey = data[ptr + 5];
+            int NameOffset = data[ptr + 6];
 
-            int key_length = 6;
-            // The six key bytes start 7 + FileSum bytes into the comment. Their masks sit at the
+            int proSize = 6;
+            // The six ID bytes start 7 + IDOffset bytes into the comment. Their masks sit at the
             // fixed comment offset 61.
-            int key_pos = 4 + 3 + (FileSum + 0);
-            byte[] key_data = new byte[key_length];
-            byte[] key_Mask = new byte[key_length];
-            byte[] keyfile_name = new byte[key_length];
+            int EncryptPos = 4 + 3 + (IDOffset + 0);
+            byte[] EncryptData = new byte[proSize];
+            byte[] KeyData = new byte[proSize];
+            byte[] Final_result_Data = new byte[proSize];
             // A comment that is not a package can place the key outside the data.
-            if (address + key_pos + key_length > data.Length || address + 61 + key_length > data.Length)
+            if (ptr + EncryptPos + proSize > data.Length || ptr + 61 + proSize > data.Length)
             {
                 return b;
             }
-            for (int ForSum = 0; ForSum < key_length; ForSum++)
+            for (int ForSum = 0; ForSum < proSize; ForSum++)
             {
-                key_data[ForSum] = data[address + key_pos + ForSum];
-                key_Mask[ForSum] = data[address + 61 + ForSum];
-                keyfile_name[ForSum] = Convert.ToByte(key_data[ForSum] ^ key_Mask[ForSum]);
+                EncryptData[ForSum] = data[ptr + EncryptPos + ForSum];
+                KeyData[ForSum] = data[ptr + 61 + ForSum];
+                Final_result_Data[ForSum] = Convert.ToByte(EncryptData[ForSum] ^ KeyData[ForSum]);
             }
             // Each code is a 2-byte big-endian value. Bytes 0x85 and 0x03 give 0x8503, because the
             // first byte goes into the high position.
-            x1005 = BitConverter.ToInt32(new byte[] { keyfile_name[1], keyfile_name[0], 0x00, 0x00 }, 0);
-            x1006 = BitConverter.ToInt32(new byte[] { keyfile_name[3], keyfile_name[2], 0x00, 0x00 }, 0);
-            x1007 = BitConverter.ToInt32(new byte[] { keyfile_name[5], keyfile_name[4], 0x00, 0x00 }, 0);
+            x1005 = BitConverter.ToInt32(new byte[] { Final_result_Data[1], Final_result_Data[0], 0x00, 0x00 }, 0);
+            x1006 = BitConverter.ToInt32(new byte[] { Final_result_Data[3], Final_result_Data[2], 0x00, 0x00 }, 0);
+            x1007 = BitConverter.ToInt32(new byte[] { Final_result_Data[5], Final_result_Data[4], 0x00, 0x00 }, 0);
 
-            // The masked name length is the byte at comment offset 7 + Pwd, XORed with FileGroup.
+            // The masked name length is the byte at comment offset 7 + NameOffset, XORed with
+            // NameLengthKey.
             // The result is 0 to 255. That same byte is also the first masked name byte.
-            if (address + (4 + 3 + Pwd) >= data.Length)
+            if (ptr + (4 + 3 + NameOffset) >= data.Length)
             {
                 return b;
             }
-            byte sum_data = data[address + (4 + 3 + Pwd)];
-            byte sum_mask = Convert.ToByte(FileGroup);
-            int pwd_length = Convert.ToInt32(Convert.ToByte(sum_data ^ sum_mask));
+            byte FileTypeNameProList = data[ptr + (4 + 3 + NameOffset)];
+            int FileTypeNameLength = FileTypeNameProList ^ NameLengthKey;
 
             // The masked name and its masks must both lie inside the data; the masks end with the
             // 96-byte comment, so a length above 29 is not a package.
-            if (address + (4 + 3 + Pwd) + pwd_length > data.Length || address + 67 + pwd_length > data.Length)
+            if (ptr + (4 + 3 + NameOffset) + FileTypeNameLength > data.Length || ptr + 67 + FileTypeNameLength > data.Length)
             {
                 return b;
             }
-            byte[] pwd_data = new byte[pwd_length];
-            byte[] pwd_Mask = new byte[pwd_length];
-            byte[] pwd_name = new byte[pwd_length];
-            for (int ForSum = 0; ForSum < pwd_length; ForSum++)
+            byte[] FileTypeNameProName = new byte[FileTypeNameLength];
+            byte[] FileTypeNameProKey = new byte[FileTypeNameLength];
+            byte[] FileTypeNameResult = new byte[FileTypeNameLength];
+            for (int ForSum = 0; ForSum < FileTypeNameLength; ForSum++)
             {
-                pwd_data[ForSum] = data[address + (4 + 3 + Pwd) + ForSum];
+                FileTypeNameProName[ForSum] = data[ptr + (4 + 3 + NameOffset) + ForSum];
                 // Name masks start at comment offset 67, directly after the six key masks at 61 to
                 // 66.
-                pwd_Mask[ForSum] = data[address + 67 + ForSum];
-                pwd_name[ForSum] = Convert.ToByte(pwd_data[ForSum] ^ pwd_Mask[ForSum]);
+                FileTypeNameProKey[ForSum] = data[ptr + 67 + ForSum];
+                FileTypeNameResult[ForSum] = Convert.ToByte(FileTypeNameProName[ForSum] ^ FileTypeNameProKey[ForSum]);
             }
-            FileModelName = System.Text.Encoding.ASCII.GetString(pwd_name);
+            FileModelName = System.Text.Encoding.ASCII.GetString(FileTypeNameResult);
             return true;
         }
     }

@@ -126,18 +126,18 @@ namespace Projector_Data_Cloning_Application.Model_Identification
             bool endcd = false;
 
             // 終端レコードの検索
-            int x = 0;
+            int pos = 0;
             // Scans forward for the four-byte end record signature and stops at the first match.
-            // The x + 3 guard stops the check from reading past the end of the data.
+            // The pos + 3 guard stops the check from reading past the end of the data.
             foreach (byte dat in data)
             {
-                if ((x + 3 < data.Length) && (data[x] == 80) && (data[x+1] == 75) && (data[x+2] == 5) && (data[x+3] == 6))
+                if ((pos + 3 < data.Length) && (data[pos] == 80) && (data[pos+1] == 75) && (data[pos+2] == 5) && (data[pos+3] == 6))
                 {
-                    Console.Write("Target = {0}\n", x);
+                    Console.Write("Target = {0}\n", pos);
                     endcd = true;
                     break;
                 }
-                x++;
+                pos++;
             }
 
 
@@ -149,82 +149,78 @@ namespace Projector_Data_Cloning_Application.Model_Identification
 
 
             // 正規のファイルかどうかチェック
-            long y = x + 4;
+            long ptr = pos + 4;
             // Moves 20 bytes from the start of the signature, to the two-byte length field of the
             // archive comment.
-            y += 16;
-            if ((data[y] + data[y + 1]) != 96)
+            ptr += 16;
+            if ((data[ptr] + data[ptr + 1]) != 96)
             {
                 Console.WriteLine("無効なファイルです\n");
                 return ret;
             }
-            // y now points at the first byte of the comment, and all later offsets are measured
+            // ptr now points at the first byte of the comment, and all later offsets are measured
             // from here.
-            y += 2;
+            ptr += 2;
 
 
-            int z1 = data[y];
-            int z2 = data[y + 1];
-            int z3 = data[y + 2];
-            int z4 = data[y + 3];
-            int z5 = data[y + 4];
-            int z6 = data[y + 5];
-            int z7 = data[y + 6];
+            int IDOffset = data[ptr + 4];
+            int NameLengthKey = data[ptr + 5];
+            int NameOffset = data[ptr + 6];
 
-            int r = 6;
-            // The start of the identifier block depends on the comment byte z5. Its mask is always
-            // read from the fixed offset 61.
-            int s = 7 + z5;
+            int proSize = 6;
+            // The start of the identifier block depends on the comment byte IDOffset. Its mask is
+            // always read from the fixed offset 61.
+            int EncryptPos = 7 + IDOffset;
 
-            Byte[] bit = new Byte[r];
-            Byte[] bit2 = new Byte[r];
-            Byte[] bit3 = new Byte[r];
+            Byte[] EncryptData = new Byte[proSize];
+            Byte[] KeyData = new Byte[proSize];
+            Byte[] Final_result_Data = new Byte[proSize];
             // A comment that is not a package can place the identifiers outside the data.
-            if (y + s + r > data.Length || y + 61 + r > data.Length)
+            if (ptr + EncryptPos + proSize > data.Length || ptr + 61 + proSize > data.Length)
             {
                 return ret;
             }
-            for (int p = 0; p < r; p++)
+            for (int p = 0; p < proSize; p++)
             {
-                bit[p] = data[y + s + p];
-                bit2[p] = data[y + 61 + p];
-                bit3[p] = Convert.ToByte(bit[p] ^ bit2[p]);
-                Console.WriteLine("機種情報[{0}] = {1}\n", p, bit3[p].ToString("x2"));
+                EncryptData[p] = data[ptr + EncryptPos + p];
+                KeyData[p] = data[ptr + 61 + p];
+                Final_result_Data[p] = Convert.ToByte(EncryptData[p] ^ KeyData[p]);
+                Console.WriteLine("機種情報[{0}] = {1}\n", p, Final_result_Data[p].ToString("x2"));
             }
 
 
             // 機種情報の算出
-            x1005 = BitConverter.ToInt32(new Byte[] { bit3[1], bit3[0], 0x00, 0x00 }, 0);
-            x1006 = BitConverter.ToInt32(new Byte[] { bit3[3], bit3[2], 0x00, 0x00 }, 0);
-            x1007 = BitConverter.ToInt32(new Byte[] { bit3[5], bit3[4], 0x00, 0x00 }, 0);
+            x1005 = BitConverter.ToInt32(new Byte[] { Final_result_Data[1], Final_result_Data[0], 0x00, 0x00 }, 0);
+            x1006 = BitConverter.ToInt32(new Byte[] { Final_result_Data[3], Final_result_Data[2], 0x00, 0x00 }, 0);
+            x1007 = BitConverter.ToInt32(new Byte[] { Final_result_Data[5], Final_result_Data[4], 0x00, 0x00 }, 0);
 
 
-            if (y + (7 + z7) >= data.Length)
+            if (ptr + (7 + NameOffset) >= data.Length)
             {
                 return ret;
             }
-            byte jichicd = data[y + (7 + z7)];
-            byte key1 = Convert.ToByte(z6);
-            // The name length is the first name byte XORed with z6, so it lies between 0 and 255.
-            int key2 = Convert.ToInt32(Convert.ToByte(jichicd ^ key1));
+            byte FileTypeNameProList = data[ptr + (7 + NameOffset)];
+            // The name length is the first name byte XORed with NameLengthKey, so it lies between 0
+            // and 255.
+            int FileTypeNameLength = FileTypeNameProList ^ NameLengthKey;
             
             
             // The masked name and its masks must both lie inside the data; the masks end with the
             // 96-byte comment, so a length above 29 is not a package.
-            if (y + (7 + z7) + key2 > data.Length || y + 67 + key2 > data.Length)
+            if (ptr + (7 + NameOffset) + FileTypeNameLength > data.Length || ptr + 67 + FileTypeNameLength > data.Length)
             {
                 return ret;
             }
-            Byte[] Modelbuff = new Byte[key2];
-            Byte[] Modelbuff2 = new Byte[key2];
-            Byte[] Modelbuff3 = new Byte[key2];
-            for (int s1 = 0; s1 < key2; s1++) {
-                Modelbuff[s1] = data[y + (7 + z7) + s1];
+            Byte[] FileTypeNameProName = new Byte[FileTypeNameLength];
+            Byte[] FileTypeNameProKey = new Byte[FileTypeNameLength];
+            Byte[] FileTypeNameResult = new Byte[FileTypeNameLength];
+            for (int s1 = 0; s1 < FileTypeNameLength; s1++) {
+                FileTypeNameProName[s1] = data[ptr + (7 + NameOffset) + s1];
                 // Each name byte is XORed with the mask that starts at the fixed offset 67.
-                Modelbuff2[s1] = data[y + 67 + s1];
-                Modelbuff3[s1] = Convert.ToByte(Modelbuff[s1] ^ Modelbuff2[s1]);
+                FileTypeNameProKey[s1] = data[ptr + 67 + s1];
+                FileTypeNameResult[s1] = Convert.ToByte(FileTypeNameProName[s1] ^ FileTypeNameProKey[s1]);
             }
-            FileModelName = System.Text.Encoding.ASCII.GetString(Modelbuff3);
+            FileModelName = System.Text.Encoding.ASCII.GetString(FileTypeNameResult);
             Console.WriteLine("プロジェクターのモデル名は{0}\n", FileModelName);
 
 
