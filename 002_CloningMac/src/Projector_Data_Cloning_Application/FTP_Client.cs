@@ -97,7 +97,6 @@ namespace Projector_Data_Cloning_Application
             pjCom.Close_Socket();
         }
 
-        //---------------TASK1-----------
         //Cloning transfer mode
         //Cloning transfer mode設定
         // 成功:trueを返す
@@ -395,7 +394,6 @@ namespace Projector_Data_Cloning_Application
             return retval;
         }
 
-        //TASK2
         ////Cloning Password 開始
         public bool CPass_Get()
         {
@@ -418,7 +416,6 @@ namespace Projector_Data_Cloning_Application
             return retval;
         }
 
-        //TASK2
         ////Cloning Password 暗号化リクエスト
         public bool CPass_Set()
         {
