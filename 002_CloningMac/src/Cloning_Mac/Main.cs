@@ -233,7 +233,7 @@ namespace Cloning_Mac
             }
             catch (System.Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : {ex.Message.ToString()}");
+                System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : {ex.Message}");
                 Send_Com.Close();
                 Send_Com = null;
             }
@@ -323,7 +323,7 @@ namespace Cloning_Mac
                     }
                     catch (System.Net.Sockets.SocketException se)
                     {
-                        System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Exception(Get):{se.Message.ToString()}");
+                        System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Exception(Get):{se.Message}");
                         return false;
                     }
 
@@ -378,7 +378,7 @@ namespace Cloning_Mac
             }
             catch (System.Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Get:{ex.Message.ToString()}");
+                System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Get:{ex.Message}");
                 Value = 0xFFFF;     //不正な値
                 bRet = false;
             }
@@ -456,7 +456,7 @@ namespace Cloning_Mac
                     }
                     catch (System.Net.Sockets.SocketException se)
                     {
-                        System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Exception(Set):{se.Message.ToString()}");
+                        System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Exception(Set):{se.Message}");
                         return false;
                     }
 
@@ -486,7 +486,7 @@ namespace Cloning_Mac
             }
             catch (System.Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Set:{ex.Message.ToString()}");
+                System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Set:{ex.Message}");
                 bRet = false;
             }
 
@@ -560,7 +560,7 @@ namespace Cloning_Mac
                     }
                     catch (System.Net.Sockets.SocketException se)
                     {
-                        System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Exception(Exe):{se.Message.ToString()}");
+                        System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Exception(Exe):{se.Message}");
                         return false;
                     }
 
@@ -589,7 +589,7 @@ namespace Cloning_Mac
             }
             catch (System.Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Exe:{ex.Message.ToString()}");
+                System.Diagnostics.Debug.WriteLine($"PJComクラス {destIPAddress} : Exe:{ex.Message}");
                 bRet = false;
             }
 

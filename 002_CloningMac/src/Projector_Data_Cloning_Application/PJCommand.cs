@@ -45,7 +45,7 @@ namespace Projector_Data_Cloning_Application {
                     ret = false;
                 }
             } catch( SocketException ex ) {
-                string message = $"PJComクラス {destIPAddress} : {ex.Message.ToString()}";
+                string message = $"PJComクラス {destIPAddress} : {ex.Message}";
                 ret = false;
             }
 
@@ -99,7 +99,7 @@ namespace Projector_Data_Cloning_Application {
                     throw new Exception();
                 }
             } catch( Exception ex ) {
-                string message = $"PJComクラス {destIPAddress} : {ex.Message.ToString()}";
+                string message = $"PJComクラス {destIPAddress} : {ex.Message}";
 
                 //connect失敗時はそのままCLOSEしてリターン
                 Send_Com.Close();
@@ -158,7 +158,7 @@ namespace Projector_Data_Cloning_Application {
                 }
                 ret = true;
             } catch( Exception ex ) {
-                string message = $"PJComクラス {destIPAddress} : {ex.Message.ToString()}";
+                string message = $"PJComクラス {destIPAddress} : {ex.Message}";
                 Send_Com.Close();
                 Send_Com = null;
             }
@@ -226,7 +226,7 @@ namespace Projector_Data_Cloning_Application {
                                 return false;
                             }
                         } catch( SocketException e ) {
-                            string debug2 = $"PJComクラス {destIPAddress} : Exception(Get):{e.Message.ToString()}";
+                            string debug2 = $"PJComクラス {destIPAddress} : Exception(Get):{e.Message}";
                             return false;
                         }
                         // The value is little-endian across bytes 1 and 2: bytes 0x34, 0x12 give
@@ -256,7 +256,7 @@ namespace Projector_Data_Cloning_Application {
                     }
                 }
             } catch( Exception ex ) {
-                string message = $"PJComクラス {destIPAddress} : Get:{ex.Message.ToString()}";
+                string message = $"PJComクラス {destIPAddress} : Get:{ex.Message}";
                 Value = 0xFFFF;
                 ret = false;
             }
@@ -304,7 +304,7 @@ namespace Projector_Data_Cloning_Application {
                                 return false;
                             }
                         } catch( SocketException e ) {
-                            string debug2 = $"PJComクラス {destIPAddress} : Exception(Set):{e.Message.ToString()}";
+                            string debug2 = $"PJComクラス {destIPAddress} : Exception(Set):{e.Message}";
                             return false;
                         }
 
@@ -323,7 +323,7 @@ namespace Projector_Data_Cloning_Application {
                     }
                 }
             } catch( Exception ex ) {
-                string message = $"PJComクラス {destIPAddress} : Set:{ex.Message.ToString()}";
+                string message = $"PJComクラス {destIPAddress} : Set:{ex.Message}";
                 ret = false;
             }
 
@@ -370,7 +370,7 @@ namespace Projector_Data_Cloning_Application {
                                 return false;
                             }
                         } catch( SocketException e ) {
-                            string debug2 = $"PJComクラス {destIPAddress} : Exception(Exe):{e.Message.ToString()}";
+                            string debug2 = $"PJComクラス {destIPAddress} : Exception(Exe):{e.Message}";
                             return false;
                         }
 
@@ -388,7 +388,7 @@ namespace Projector_Data_Cloning_Application {
                     }
                 }
             } catch( Exception ex ) {
-                string message = $"PJComクラス {destIPAddress} : Exe:{ex.Message.ToString()}";
+                string message = $"PJComクラス {destIPAddress} : Exe:{ex.Message}";
                 ret = false;
             }
 
