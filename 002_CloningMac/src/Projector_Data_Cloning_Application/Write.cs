@@ -119,29 +119,29 @@ namespace Projector_Data_Cloning_Application
                 return ret;
             }
 
-            FTP_Client Ping_FTP = new FTP_Client(IP);
+            FTP_Client cFTP = new FTP_Client(IP);
 
             //接続Socket開始
-            if (!Ping_FTP.FTP_init())
+            if (!cFTP.FTP_init())
             {
                 return ret;
             }
 
-            if (!Ping_FTP.Main_CPU_Reboot())
+            if (!cFTP.Main_CPU_Reboot())
             {
                 //Socket通信切断
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             // Success after a reboot is judged by the projector reporting standby power, not by
             // the reboot command's own result.
-            if (Ping_FTP.PowerStatus_Standby() == true)
+            if (cFTP.PowerStatus_Standby() == true)
             {
                 ret = true;
             }
             //Socket通信切断
-            Ping_FTP.End_Socket();
+            cFTP.End_Socket();
 
             return ret;
         }
@@ -155,25 +155,25 @@ namespace Projector_Data_Cloning_Application
                 return ret;
             }
 
-            FTP_Client Ping_FTP = new FTP_Client(IP);
+            FTP_Client cFTP = new FTP_Client(IP);
 
             //接続Socket開始
-            if (!Ping_FTP.FTP_init())
+            if (!cFTP.FTP_init())
             {
                 return ret;
             }
 
-            if (!Ping_FTP.CTrans_On())
+            if (!cFTP.CTrans_On())
             {
                 //Socket通信切断
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             ret = true;
 
             //Socket通信切断
-            Ping_FTP.End_Socket();
+            cFTP.End_Socket();
 
             return ret;
         }
@@ -187,25 +187,25 @@ namespace Projector_Data_Cloning_Application
                 return ret;
             }
 
-            FTP_Client Ping_FTP = new FTP_Client(IP);
+            FTP_Client cFTP = new FTP_Client(IP);
 
             //接続Socket開始
-            if (!Ping_FTP.FTP_init())
+            if (!cFTP.FTP_init())
             {
                 return ret;
             }
 
-            if (!Ping_FTP.CTrans_Off())
+            if (!cFTP.CTrans_Off())
             {
                 //Socket通信切断
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             ret = true;
 
             //Socket通信切断
-            Ping_FTP.End_Socket();
+            cFTP.End_Socket();
 
             return ret;
         }
@@ -219,25 +219,25 @@ namespace Projector_Data_Cloning_Application
                 return ret;
             }
 
-            FTP_Client Ping_FTP = new FTP_Client(IP);
+            FTP_Client cFTP = new FTP_Client(IP);
 
             //接続Socket開始
-            if (!Ping_FTP.FTP_init())
+            if (!cFTP.FTP_init())
             {
                 return ret;
             }
 
-            if (!Ping_FTP.Password_Reset())
+            if (!cFTP.Password_Reset())
             {
                 //Socket通信切断
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             ret = true;
 
             //Socket通信切断
-            Ping_FTP.End_Socket();
+            cFTP.End_Socket();
 
             return ret;
         }
@@ -278,43 +278,43 @@ namespace Projector_Data_Cloning_Application
             }
 
 
-            FTP_Client Ping_FTP = new FTP_Client(IP);
+            FTP_Client cFTP = new FTP_Client(IP);
 
             //接続Socket開始
-            Ping_FTP.FTP_init();
+            cFTP.FTP_init();
 
             // ログインコマンド発行
-            if (!Ping_FTP.FTP_On())
+            if (!cFTP.FTP_On())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             // コマンドポートを変更する
-            if (!Ping_FTP.CPass_Get())
+            if (!cFTP.CPass_Get())
             {
                 // Every exit after a successful login sends FTP_Off before ending the socket, so
                 // the device is not left logged in.
-                Ping_FTP.FTP_Off();
-                Ping_FTP.End_Socket();
+                cFTP.FTP_Off();
+                cFTP.End_Socket();
                 return ret;
             }
            
             // パスワードファイル取得
-            if (!Ping_FTP.FTP_Password_Get())
+            if (!cFTP.FTP_Password_Get())
             {
-                Ping_FTP.FTP_Off();
-                Ping_FTP.End_Socket();
+                cFTP.FTP_Off();
+                cFTP.End_Socket();
                 return ret;
             }
 
             // 認証ファイルの存在チェック
-            authflag = Ping_FTP.FTP_AuthenticateFile_Get();
+            authflag = cFTP.FTP_AuthenticateFile_Get();
 
             // ログオフコマンド発行
-            if (!Ping_FTP.FTP_Off())
+            if (!cFTP.FTP_Off())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
@@ -325,7 +325,7 @@ namespace Projector_Data_Cloning_Application
             }
 
             //Socket通信切断
-            Ping_FTP.End_Socket();
+            cFTP.End_Socket();
 
             return ret;
         }
@@ -339,63 +339,63 @@ namespace Projector_Data_Cloning_Application
                 return ret;
             }
 
-            FTP_Client Ping_FTP = new FTP_Client(IP);
+            FTP_Client cFTP = new FTP_Client(IP);
 
             //接続Socket開始
-            Ping_FTP.FTP_init();
+            cFTP.FTP_init();
 
             // ログインコマンド発行
-            if (!Ping_FTP.FTP_On())
+            if (!cFTP.FTP_On())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             //認証ファイルの存在チェック
-            if (Ping_FTP.FTP_AuthenticateFile_Get())
+            if (cFTP.FTP_AuthenticateFile_Get())
             {
                 // If the device already holds an authentication file, the user must confirm before
                 // its password is replaced. Cancel logs off and returns false without writing
                 // anything. _main must be set before this call.
                 if (_main.ConfirmAuthenticatedFile() == (int)DialogResult.Cancel)
                 {
-                    Ping_FTP.FTP_Off();
+                    cFTP.FTP_Off();
                     //Socket通信切断
-                    Ping_FTP.End_Socket();
+                    cFTP.End_Socket();
                     return ret;
                 }
             }
 
 
             // パスワードファイル送信
-            if (!Ping_FTP.FTP_Password_Put())
+            if (!cFTP.FTP_Password_Put())
             {
-                Ping_FTP.FTP_Off();
+                cFTP.FTP_Off();
                 //Socket通信切断
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             // コマンドポートを変更する
-            if (!Ping_FTP.CPass_Set())
+            if (!cFTP.CPass_Set())
             {
-                Ping_FTP.FTP_Off();
+                cFTP.FTP_Off();
                 //Socket通信切断
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             // ログオフコマンド発行
-            if (!Ping_FTP.FTP_Off())
+            if (!cFTP.FTP_Off())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             ret = true;
 
             //Socket通信切断
-            Ping_FTP.End_Socket();
+            cFTP.End_Socket();
 
             return ret;
         }
@@ -409,38 +409,38 @@ namespace Projector_Data_Cloning_Application
                 return ret;
             }
 
-            FTP_Client Ping_FTP = new FTP_Client(IP);
+            FTP_Client cFTP = new FTP_Client(IP);
 
             //接続Socket開始
-            Ping_FTP.FTP_init();
+            cFTP.FTP_init();
 
             // ログインコマンド発行
-            if (!Ping_FTP.FTP_On())
+            if (!cFTP.FTP_On())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             //認証ファイル送信
-            if (!Ping_FTP.FTP_AuthenticateFile_Put())
+            if (!cFTP.FTP_AuthenticateFile_Put())
             {
-                Ping_FTP.FTP_Off();
+                cFTP.FTP_Off();
                 //Socket通信切断
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             // ログオフコマンド発行
-            if (!Ping_FTP.FTP_Off())
+            if (!cFTP.FTP_Off())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             ret = true;
 
             //Socket通信切断
-            Ping_FTP.End_Socket();
+            cFTP.End_Socket();
 
             return ret;
         }
@@ -454,32 +454,32 @@ namespace Projector_Data_Cloning_Application
                 return ret;
             }
 
-            FTP_Client Ping_FTP = new FTP_Client(IP);
+            FTP_Client cFTP = new FTP_Client(IP);
 
             //接続Socket開始
-            Ping_FTP.FTP_init();
+            cFTP.FTP_init();
 
             // ログインコマンド発行
-            if (!Ping_FTP.FTP_On())
+            if (!cFTP.FTP_On())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             //認証ファイル削除
-            Ping_FTP.FTP_AuthenticateFile_Delete();
+            cFTP.FTP_AuthenticateFile_Delete();
 
             // ログオフコマンド発行
-            if (!Ping_FTP.FTP_Off())
+            if (!cFTP.FTP_Off())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             ret = true;
 
             //Socket通信切断
-            Ping_FTP.End_Socket();
+            cFTP.End_Socket();
 
             return ret;
         }
@@ -493,32 +493,32 @@ namespace Projector_Data_Cloning_Application
                 return ret;
             }
 
-            FTP_Client Ping_FTP = new FTP_Client(IP);
+            FTP_Client cFTP = new FTP_Client(IP);
 
             //接続Socket開始
-            Ping_FTP.FTP_init();
+            cFTP.FTP_init();
 
             // ログインコマンド発行
-            if (!Ping_FTP.FTP_On())
+            if (!cFTP.FTP_On())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             //認証ファイルの存在チェック
-            authflag = Ping_FTP.FTP_AuthenticateFile_Get();
+            authflag = cFTP.FTP_AuthenticateFile_Get();
 
             // ログオフコマンド発行
-            if (!Ping_FTP.FTP_Off())
+            if (!cFTP.FTP_Off())
             {
-                Ping_FTP.End_Socket();
+                cFTP.End_Socket();
                 return ret;
             }
 
             ret = true;
 
             //Socket通信切断
-            Ping_FTP.End_Socket();
+            cFTP.End_Socket();
 
             return ret;
         }
