@@ -990,7 +990,7 @@ namespace Cloning_Mac
             }
         }
 
-        private async Task PolingStop()
+        private async Task PollingStop()
         {
             try
             {
@@ -1035,7 +1035,7 @@ namespace Cloning_Mac
 
         }
 
-        private async Task PolingStartAsync()
+        private async Task PollingStartAsync()
         {
             if (!pingRunningFlg)
             {
@@ -1620,7 +1620,7 @@ namespace Cloning_Mac
             {
                 btnLockStatusRefresh.Enabled = false;
             }
-            await PolingStop();
+            await PollingStop();
             int Count = dataSource.Products.Count;
             for (int i = 0; i < Count; i++)
             {
@@ -1649,7 +1649,7 @@ namespace Cloning_Mac
                 }
             }
             bLockStatusRefresh = true;
-            await PolingStartAsync();
+            await PollingStartAsync();
         }
 
         private async Task password_Reset()
@@ -1672,7 +1672,7 @@ namespace Cloning_Mac
                 timer.Stop();
             }
 
-            await PolingStop();
+            await PollingStop();
             int Target = ListCheckIndex(1);  //Get the index of the Checkbox with the checkbox checked.
 
             if (Target == -1)
@@ -1684,7 +1684,7 @@ namespace Cloning_Mac
                     timer.Interval = 1;
                     timer.Start();
                 }
-                await PolingStartAsync();
+                await PollingStartAsync();
                 return;
             }
 
@@ -1803,7 +1803,7 @@ namespace Cloning_Mac
                     timer.Interval = 1;
                     timer.Start();
                 }
-                await PolingStartAsync();
+                await PollingStartAsync();
             }
 
         }
@@ -1828,7 +1828,7 @@ namespace Cloning_Mac
                             timer.Stop();
                         }
 
-                        await PolingStop();
+                        await PollingStop();
                         PerformSegue("ManualSegue", this);
                         while(!discovery.PageState)
                         {
@@ -1841,7 +1841,7 @@ namespace Cloning_Mac
                             timer.Interval = 1;
                             timer.Start();
                         }
-                        await PolingStartAsync();
+                        await PollingStartAsync();
                     };
                     viewOption.Select += (s, e) => {
                         SelectAll();
@@ -1922,7 +1922,7 @@ namespace Cloning_Mac
             {
                 timer.Stop();
             }
-            await PolingStop();
+            await PollingStop();
             PerformSegue("ManualSegue", this);
             while (!discovery.PageState)
             {
@@ -1934,7 +1934,7 @@ namespace Cloning_Mac
                 timer.Interval = 1;
                 timer.Start();
             }
-            await PolingStartAsync();
+            await PollingStartAsync();
         }
 
         //Checks all the checkboxes of the projectors with the target model name.
@@ -2033,7 +2033,7 @@ namespace Cloning_Mac
             {
                 timer.Stop();
             }
-            await PolingStop();
+            await PollingStop();
             var delList = new List<string>();
             delList.Clear();
             for (int i = 0; i < dataSource.Products.Count; i++)
@@ -2166,7 +2166,7 @@ namespace Cloning_Mac
                 timer.Interval = 1;
                 timer.Start();
             }
-            await PolingStartAsync();
+            await PollingStartAsync();
             EnableButtons();
             return true;
 
@@ -2205,7 +2205,7 @@ namespace Cloning_Mac
             {
                 timer.Stop();
             }
-            await PolingStop();
+            await PollingStop();
             int Target = ListCheckIndex(1);  //Get the index of the Checkbox with the checkbox checked.
             if (Target == -1)
             {
@@ -2216,7 +2216,7 @@ namespace Cloning_Mac
                     timer.Interval = 1;
                     timer.Start();
                 }
-                await PolingStartAsync();
+                await PollingStartAsync();
                 return false;
             }
             List_Highlighting(Target, true);
@@ -2440,7 +2440,7 @@ namespace Cloning_Mac
                     timer.Interval = 1;
                     timer.Start();
                 }
-                await PolingStartAsync();
+                await PollingStartAsync();
             }
         }
         async partial void BtnRead_Click(NSButton sender)
@@ -2474,7 +2474,7 @@ namespace Cloning_Mac
             {
                 timer.Stop();
             }
-            await PolingStop();
+            await PollingStop();
             int Target = ListCheckIndex(1);  //Get the index of the Checkbox with the checkbox checked.
             if (Target == -1)
             {
@@ -2485,7 +2485,7 @@ namespace Cloning_Mac
                     timer.Interval = 1;
                     timer.Start();
                 }
-                await PolingStartAsync();
+                await PollingStartAsync();
                 return false;
             }
             List_Highlighting(Target, true);
@@ -2601,7 +2601,7 @@ namespace Cloning_Mac
                     timer.Interval = 1;
                     timer.Start();
                 }
-                await PolingStartAsync();
+                await PollingStartAsync();
             }
 
             //Normal end
@@ -2625,7 +2625,7 @@ namespace Cloning_Mac
             {
                 timer.Stop();
             }
-            await PolingStop();
+            await PollingStop();
             for (int i = 0; i < dataSource.Products.Count; i++)
             {
                 if (dataSource.Products[i].Select == true)
@@ -2878,7 +2878,7 @@ namespace Cloning_Mac
                timer.Interval = 1;
                timer.Start();
            }
-           await PolingStartAsync();
+           await PollingStartAsync();
            return true;
 
         }
@@ -2936,7 +2936,7 @@ namespace Cloning_Mac
             {
                 timer.Stop();
             }
-            await PolingStop();
+            await PollingStop();
             for (int i = 0; i < dataSource.Products.Count; i++)
             {
                 if (dataSource.Products[i].Select == true)
@@ -3431,7 +3431,7 @@ namespace Cloning_Mac
                 timer.Interval = 1;
                 timer.Start();
             }
-            await PolingStartAsync();
+            await PollingStartAsync();
             return true;
         }
         partial void Read_Data_FolderClicked(NSButton sender)
@@ -3473,7 +3473,7 @@ namespace Cloning_Mac
                 }
                 InvokeOnMainThread(() =>
                 {
-                    var task = PolingStop();
+                    var task = PollingStop();
                 });
                 udpClient.Close();
             }

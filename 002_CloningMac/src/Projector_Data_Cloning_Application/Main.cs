@@ -577,7 +577,7 @@ namespace Projector_Data_Cloning_Application
 
         private void status_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // StatusThreadEnd is reset here so that a later RunWorkerAsync in PolingStart loops
+            // StatusThreadEnd is reset here so that a later RunWorkerAsync in PollingStart loops
             // again instead of exiting at once.
             statusRunningFlg = false;
             StatusThreadEnd = false;
@@ -1432,7 +1432,7 @@ namespace Projector_Data_Cloning_Application
                 // The workers are stopped before the unlocks and temporary files are cleared and
                 // before the UDP client is closed; they and the receive callback use Invoke on
                 // this form.
-                PolingStop();
+                PollingStop();
 
                 // 認証状態ファイルの削除
                 ClearAuthenticatedFile();
@@ -1470,7 +1470,7 @@ namespace Projector_Data_Cloning_Application
         /// projector stops them first. Each is stopped by setting its end flag and requesting
         /// cancellation, and then waiting.
         /// </summary>
-        private void PolingStop()
+        private void PollingStop()
         {
             //pingWorkerStop
             if (pingWorker.IsBusy == true)
@@ -1515,7 +1515,7 @@ namespace Projector_Data_Cloning_Application
         /// RunWorkerCompleted, so a worker that is still busy is waited out first; RunWorkerAsync
         /// would throw on a busy worker.
         /// </summary>
-        private void PolingStart()
+        private void PollingStart()
         {
             //pingWorkerStart
             if (pingRunningFlg == false)
@@ -1654,7 +1654,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Stop();
             }
 
-            PolingStop();
+            PollingStop();
             Add_projector add = new Add_projector(this);
             add.StartPosition = FormStartPosition.CenterParent;
             add.ShowDialog();
@@ -1664,7 +1664,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Interval = 1;
                 discoverySendPacketTimer.Start();
             }
-            PolingStart();
+            PollingStart();
         }
 
         //---------------------------------------
@@ -1782,9 +1782,9 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Stop();
             }
 
-            PolingStop();
+            PollingStop();
 
-            // The selection is read again after PolingStop, because the ping worker may have
+            // The selection is read again after PollingStop, because the ping worker may have
             // unchecked a row that went offline while it was being stopped.
             int Target = List_FirstCheckedIndex();
             if (Target == -1)
@@ -1795,7 +1795,7 @@ namespace Projector_Data_Cloning_Application
                     discoverySendPacketTimer.Interval = 1;
                     discoverySendPacketTimer.Start();
                 }
-                PolingStart();
+                PollingStart();
                 return;
             }
 
@@ -1923,7 +1923,7 @@ namespace Projector_Data_Cloning_Application
                     discoverySendPacketTimer.Start();
                 }
 
-                PolingStart();
+                PollingStart();
             }
         }
 
@@ -1994,7 +1994,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Stop();
             }
 
-            PolingStop();
+            PollingStop();
 
             for (int i = 0; i < this.listView1.Items.Count; i++)
             {
@@ -2492,7 +2492,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Start();
             }
 
-            PolingStart();
+            PollingStart();
         }
 
         //---------------------------------------
@@ -2516,7 +2516,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Stop();
             }
 
-            PolingStop();
+            PollingStop();
 
             for (int i = 0; i < this.listView1.Items.Count; i++)
             {
@@ -2779,7 +2779,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Start();
             }
 
-            PolingStart();
+            PollingStart();
         }
         
         //---------------------------------------
@@ -2803,7 +2803,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Stop();
             }
 
-            PolingStop();
+            PollingStop();
 
             List<string> delList = new List<string>();
             delList.Clear();
@@ -2946,7 +2946,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Start();
             }
 
-            PolingStart();
+            PollingStart();
         }
 
         //---------------------------------------
@@ -2980,7 +2980,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Stop();
             }
 
-            PolingStop();
+            PollingStop();
 
             int Target = List_FirstCheckedIndex();
             if (Target == -1)
@@ -2991,7 +2991,7 @@ namespace Projector_Data_Cloning_Application
                     discoverySendPacketTimer.Interval = 1;
                     discoverySendPacketTimer.Start();
                 }
-                PolingStart();
+                PollingStart();
                 return;
             }
 
@@ -3233,7 +3233,7 @@ namespace Projector_Data_Cloning_Application
                     discoverySendPacketTimer.Start();
                 }
 
-                PolingStart();
+                PollingStart();
             }
         }
 
@@ -3717,7 +3717,7 @@ namespace Projector_Data_Cloning_Application
             btnLockStatusRefresh.Enabled = false;
             // The status worker is stopped before ProjectorList is rebuilt, because it indexes the
             // list by position.
-            PolingStop();
+            PollingStop();
             for (int i = 0; i < listView1.Items.Count; i++)
             {
                 List_LockStatusUpdate(i, Color.Black, "");
@@ -3756,7 +3756,7 @@ namespace Projector_Data_Cloning_Application
             // discovery neither adds rows nor renames them.
             bLockStatusRefresh = true;
 
-            PolingStart();
+            PollingStart();
         }
 
         private void EditToolStripMenuItem_Click(object sender, EventArgs e)
@@ -3827,7 +3827,7 @@ namespace Projector_Data_Cloning_Application
                 discoverySendPacketTimer.Stop();
             }
 
-            PolingStop();
+            PollingStop();
 
             int Target = List_FirstCheckedIndex();
             if (Target == -1)
@@ -3838,7 +3838,7 @@ namespace Projector_Data_Cloning_Application
                     discoverySendPacketTimer.Interval = 1;
                     discoverySendPacketTimer.Start();
                 }
-                PolingStart();
+                PollingStart();
                 return;
             }
 
@@ -3967,7 +3967,7 @@ namespace Projector_Data_Cloning_Application
                     discoverySendPacketTimer.Start();
                 }
 
-                PolingStart();
+                PollingStart();
             }
         }
         
