@@ -368,10 +368,9 @@ namespace Cloning_Mac
         public bool FlagCatch(int val)
         {
             bool Ret = false;
-            int Bit_FF = 0x00000010;
-            int tmp = val;
+            int CL = 0x00000010;
 
-            if ((Bit_FF & tmp) != 0) { }
+            if ((CL & val) != 0) { }
 
             return Ret;
         }

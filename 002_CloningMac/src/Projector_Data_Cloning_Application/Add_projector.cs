@@ -543,12 +543,10 @@ namespace Projector_Data_Cloning_Application
             //１０のチェックビット
             //0000 0000 0001 0000
             int CL = 0x0010;
-            //受け取った値
-            int SD = val;
 
             MessageBox.Show("Int CL=" + Convert.ToString(CL, 2).PadLeft(8, '0') + "\n2進数=" + Convert.ToString(val, 2).PadLeft(8, '0'));
             //ビット演算を行って
-            if ((CL & SD) != 0)
+            if ((CL & val) != 0)
             {
                 MessageBox.Show("このモデルはE3です。");
                 return response;
