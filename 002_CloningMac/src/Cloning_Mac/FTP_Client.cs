@@ -642,11 +642,10 @@ namespace Cloning_Mac
             for(int i=0; i < 3; i++) {
                 // This upload runs on the thread pool; the other uploads run on the calling
                 // thread.
-                int ret_run = await Task<int>.Run(() =>
+                iRet = await Task<int>.Run(() =>
                 {
                     return Cloning_Send.Cloning_Send_UploadFile(destIPAddress, CachesDirectory, Cloning_Password_FileName);
                 });
-                iRet = ret_run;
                 string nores;
                 nores = string.Format("FTP_Password_Put: {0}", iRet);
 

@@ -1477,27 +1477,26 @@ namespace Cloning_Mac
             };
             openPanel.Message = "Write Data File";
 
-            var dialog = openPanel;
             if (Write_Data_File.StringValue == "None" || Write_Data_File.StringValue == null)
             {
-                dialog.DirectoryUrl = NSUrl.CreateFileUrl(DesktopPath.Split());
+                openPanel.DirectoryUrl = NSUrl.CreateFileUrl(DesktopPath.Split());
             }
             else
             {
-                dialog.DirectoryUrl = NSUrl.FromFilename(Write_Data_File.StringValue);
+                openPanel.DirectoryUrl = NSUrl.FromFilename(Write_Data_File.StringValue);
             }
 
             try
             {
                 var fileTypes = new string[] { "zip" };
-                dialog.AllowedFileTypes = fileTypes;
+                openPanel.AllowedFileTypes = fileTypes;
                 var button = openPanel.RunModal();
                 if (button == (int)NSModalResponse.OK)
                 {
                     string PathStr_2;
                     string PathStr = $"{CachesPath}/pj_data.zip";
 
-                    PathStr_2 = dialog.Filename;
+                    PathStr_2 = openPanel.Filename;
 
                     if (SetFilePath(PathStr_2))
                     {
@@ -3639,8 +3638,6 @@ namespace Cloning_Mac
         public static string Read_Setting_File(string ipaddress)
         {
             bool readResult = false;
-            Foundation.NSFileManager Check = new Foundation.NSFileManager();
-            string IPAddr = ipaddress;
 
             var target = NSSearchPathDirectory.CachesDirectory;
             var domain = NSSearchPathDomain.User;
@@ -3651,7 +3648,7 @@ namespace Cloning_Mac
             try
             {
                 Read read = new Read();
-                readResult = read.Read_Load(IPAddr);
+                readResult = read.Read_Load(ipaddress);
                 string write_Text = Model_Name_Unknown;
                 if (readResult
                     && Identification.Model_Identification_Processing(filepath + "/pj_data.zip"))

@@ -4251,12 +4251,11 @@ namespace Projector_Data_Cloning_Application
         {
             bool result = false;
             string path = System.IO.Path.GetDirectoryName(Path.GetTempPath());
-            string ipAdd = ipaddress;
 
             try
             {
                 Read read = new Read();
-                result = read.Read_Load(ipAdd);
+                result = read.Read_Load(ipaddress);
 
                 string model_name;
                 model_name = Model_Identification.Model_Enum.Model_Name_Unknown;
